@@ -1,0 +1,33 @@
+using System;
+using System.Diagnostics;
+
+namespace App.Launcher
+{
+    internal interface ISession : IDisposable {
+        ISession Chain();
+        IActivity OpenActivity();
+    }
+
+    internal interface IProcessMonitor : IDisposable {
+        bool IsAttached { get; }
+        void Attach(Process process);
+        bool Contains(int exitCode);
+        void Refresh();
+    }
+
+    internal interface IStreamReader : IDisposable {
+        long Position { get; }
+        int Read(long p0, Span<byte> p1);
+    }
+
+    internal interface IActivity : IDisposable {
+        void Run();
+    }
+
+    internal static class Config {
+        public const string AppId = "YOUR_DISCORD_APP_ID";
+        public const string LogoKey = "scum_pve_logo";
+        public const string InviteUrl = "https://discord.gg/EXAMPLE";
+        public const string EmptyValue = "";
+    }
+}

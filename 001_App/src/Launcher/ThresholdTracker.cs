@@ -1,0 +1,27 @@
+namespace App.Launcher;
+
+public sealed class ThresholdTracker
+{
+	private int resetCount;
+
+	private double? baseline;
+
+	public bool ShouldTrigger(double value, bool reset)
+	{
+		if (reset)
+		{
+			resetCount++;
+			baseline = null;
+			return false;
+		}
+		double start = baseline ?? value;
+		baseline = start;
+		if (resetCount >= 3 && value >= 10.0)
+		{
+			return value - baseline.Value >= 5.0;
+		}
+		return false;
+	}
+
+	public bool IsBelowThreshold => resetCount < 3;
+}
