@@ -29,7 +29,7 @@ internal sealed class EncryptedFileSystem : IDokanOperations, IDisposable
     {
         _backingPath = Path.GetFullPath(backingPath);
         _monitor = monitor;
-        _entries = manifest.Mods.ToDictionary(entry => StringTable.GetString632() + entry.FileName, entry => (entry, contentKey == null ? EncryptedFile.ResolvePath(archiveRoot, entry.FileName) : ArchiveFile.GetOutputPath(archiveRoot, entry.FileName)), StringComparer.OrdinalIgnoreCase);
+        _entries = manifest.Mods.ToDictionary(entry => StringTable.GetString632() + entry.FileName, entry => (entry, contentKey == null ? EncryptedFile.ResolvePath(archiveRoot, entry.FileName) : EncryptedFile.ResolvePath(archiveRoot, entry.FileName)), StringComparer.OrdinalIgnoreCase);
         _contentKey = contentKey?.Chain();
     }
     private IStreamReader OpenReader(System.ValueTuple<ModFileEntry, string> item)
@@ -114,7 +114,7 @@ internal sealed class EncryptedFileSystem : IDokanOperations, IDisposable
         {
             return DokanResult.InvalidParameter;
         }
-        if (_monitor.IsAttached())
+        if (_monitor.IsAttached)
         {
             LogDenied(StringTable.GetString635(), info);
             return DokanResult.AccessDenied;
@@ -288,5 +288,5 @@ internal sealed class EncryptedFileSystem : IDokanOperations, IDisposable
         streams = [];
         return DokanResult.NotImplemented;
     }
-    private bool IsMonitorAttached() => _monitor.IsAttached();
+    private bool IsMonitorAttached() => _monitor.IsAttached;
 }

@@ -57,11 +57,11 @@ public static class Launcher2
         if (!IsSamePath(dataDirectory, LauncherFiles.DataDirectory) || !LauncherFiles.IsValidGameRoot(gameRoot))
             return 1;
 
-        using DirectoryLock dataLock = DirectoryLock.Acquire(LauncherFiles.DataDirectory);
-        using DirectoryLock rootLock = DirectoryLock.Acquire(gameRoot);
+        using SafeFileAccess dataLock = SafeFileAccess.Acquire(LauncherFiles.DataDirectory);
+        using SafeFileAccess rootLock = SafeFileAccess.Acquire(gameRoot);
 
         string configuredRoot;
-        using (FileStream stream = DirectoryLock.OpenRead(LauncherFiles.SettingsFilePath()))
+        using (FileStream stream = SafeFileAccess.OpenRead(LauncherFiles.SettingsFilePath()))
         {
             configuredRoot = JsonSerializer.Deserialize<LauncherSettings>(stream)?.GameRoot;
         }
@@ -98,7 +98,7 @@ public static class Launcher2
                 while (true)
                 {
                     bool pending = HasPendingWork(dataDirectory);
-                    bool running = (gameRunningProbe ?? GameRunningProbeCache.GameRunningProbe ?? (GameRunningProbeCache.GameRunningProbe = ProcessGuard.AnyTargetRunning))();
+                    bool running = (gameRunningProbe ?? GameRunningProbeCache.GameRunningProbe ?? (GameRunningProbeCache.GameRunningProbe = LauncherFiles.IsGameRunning))();
                     ProcessMode state = policy.Decide(IsProcessAlive(processId, startTicks), running, pending);
                     if (state == ProcessMode.Standby)
                         return 0;
@@ -141,7 +141,7 @@ public static class Launcher2
         gameRoot = global::System.IO.Path.GetFullPath(gameRoot);
         dataDirectory = global::System.IO.Path.GetFullPath(dataDirectory);
 
-        if (!skipProcessCheck && ProcessGuard.AnyTargetRunning())
+        if (!skipProcessCheck && LauncherFiles.IsGameRunning())
             throw new global::System.IO.IOException(
                 StringTable.ll());
 

@@ -190,7 +190,7 @@ internal sealed class MirrorFileSystem : IDokanOperations, IDisposable
 
     private bool IsMonitorAttached()
     {
-        return _processMonitor?.IsAttached() ?? false;
+        return _processMonitor?.IsAttached ?? false;
     }
 
     private static string GetParent(string path)

@@ -41,7 +41,7 @@ internal static class NativeLoader
     private delegate int FinalizeDelegate(ulong session, byte[] key, uint keyLength, uint flags, byte[] input, uint inputLength, byte[] context, uint contextLength, [Out] byte[] output, uint outputLength);
 
     [DllImport("kernel32.dll", EntryPoint = "CreateFileW", SetLastError=true, CharSet=CharSet.Unicode)]
-    private static extern Microsoft.Win32.SafeHandles.SafeFileHandle CreateFile(string fileName, uint desiredAccess, uint shareMode, nint securityAttributes, uint creationDisposition, uint flagsAndAttributes, nint templateFile);
+    internal static extern Microsoft.Win32.SafeHandles.SafeFileHandle CreateFile(string fileName, uint desiredAccess, uint shareMode, nint securityAttributes, uint creationDisposition, uint flagsAndAttributes, nint templateFile);
 
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     private delegate int ProbeDelegate();
@@ -99,7 +99,7 @@ internal static class NativeLoader
                 try { using FileStream output = new(libraryPath, FileMode.CreateNew, FileAccess.Write, FileShare.None); output.Write(bytes); output.Flush(true); }
                 catch (IOException) when (File.Exists(libraryPath)) { }
             }
-            loaded.libraryFile = e.A(libraryPath);
+            loaded.libraryFile = SafeFileAccess.OpenRead(libraryPath);
             if ((File.GetAttributes(libraryPath) & FileAttributes.ReparsePoint) != 0 ||
                 !System.Security.Cryptography.CryptographicOperations.FixedTimeEquals(
                     System.Security.Cryptography.SHA256.HashData(loaded.libraryFile), hash))

@@ -14,7 +14,7 @@ internal static class NativeLoader2
     private static bool resolverRegistered;
     private static IntPtr libraryHandle;
     private static FileStream? libraryLock;
-    private static FileGuard? directoryLock;
+    private static SafeFileAccess? directoryLock;
 
     [ModuleInitializer]
     internal static void RegisterResolver()
@@ -81,7 +81,7 @@ internal static class NativeLoader2
         }
 
         var dllPath = GetDllPath();
-        var systemDirectoryLock = FileGuard.LockDirectory(Environment.SystemDirectory);
+        var systemDirectoryLock = SafeFileAccess.Acquire(Environment.SystemDirectory);
         FileStream? fileLock = null;
 
         try
@@ -91,7 +91,7 @@ internal static class NativeLoader2
                 throw new IOException(StringTable.GetString817());
             }
 
-            fileLock = FileGuard.LockFile(dllPath);
+            fileLock = SafeFileAccess.OpenRead(dllPath);
             libraryHandle = NativeLibrary.Load(dllPath, typeof(NativeLoader2).Assembly, DllImportSearchPath.System32);
 
             libraryLock = fileLock;

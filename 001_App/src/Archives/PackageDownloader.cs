@@ -70,7 +70,7 @@ namespace App.Archives
         public static async Task<string> DownloadPackageAsync(UpdateManifest manifest, string cacheRoot, IProgress<string>? progress = null, IProgress<TransferProgress>? details = null, CancellationToken cancellationToken = default, Func<ModFileEntry, CancellationToken, Task<ResolvedDownload>>? urlResolver = null)
         {
             manifest.Validate();
-            var entries = manifest.Mods.Concat(manifest.RuntimeBundle == null ? Array.Empty<ModFileEntry>() : new[] { manifest.RuntimeBundle.ToFileEntry() }).ToArray();
+            var entries = manifest.Mods.Concat(manifest.RuntimeBundle == null ? Array.Empty<ModFileEntry>() : new[] { manifest.RuntimeBundle.ToModFileEntry() }).ToArray();
             if (urlResolver == null && entries.Any(entry => string.IsNullOrWhiteSpace(entry.DownloadUrl)))
             {
                 throw new InvalidOperationException(StringTable.MissingUrlsMessage() + string.Join(StringTable.ListSeparator(), entries.Where(entry => string.IsNullOrWhiteSpace(entry.DownloadUrl)).Select(entry => entry.FileName)));

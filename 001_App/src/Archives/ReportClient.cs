@@ -30,24 +30,24 @@ public static class ReportClient
                         new Dictionary<string, object?>
                         {
                             [StringTable.GetString747()] = settings.InstallationId,
-                            [StringTable.GetString1227()] = message,
+                            [StringTable.CachedString1227()] = message,
                             [StringTable.GetString749()] = LauncherFiles.AppVersion,
-                            [StringTable.GetString1228()] = Environment.OSVersion.Version.ToString(),
-                            [StringTable.GetString1229()] = System.Globalization.CultureInfo.CurrentUICulture.Name,
-                            [StringTable.GetString1230()] = (int)TimeZoneInfo.Local.GetUtcOffset(DateTimeOffset.Now).TotalMinutes,
+                            [StringTable.CachedString1228()] = Environment.OSVersion.Version.ToString(),
+                            [StringTable.CachedString1229()] = System.Globalization.CultureInfo.CurrentUICulture.Name,
+                            [StringTable.CachedString1230()] = (int)TimeZoneInfo.Local.GetUtcOffset(DateTimeOffset.Now).TotalMinutes,
                             [StringTable.GetString751()] = code,
                         })
                     .ConfigureAwait(false);
 
                 if (response.StatusCode != HttpStatusCode.Accepted)
                 {
-                    LauncherFiles.AppendLog($"{StringTable.GetString1231()}{(int)response.StatusCode}");
+                    LauncherFiles.AppendLog($"{StringTable.CachedString1231()}{(int)response.StatusCode}");
                 }
             }
         }
         catch (Exception exception)
         {
-            LauncherFiles.AppendLog(StringTable.GetString1232() + exception.GetType().Name);
+            LauncherFiles.AppendLog(StringTable.CachedString1232() + exception.GetType().Name);
         }
     }
 }

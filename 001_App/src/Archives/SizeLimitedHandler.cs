@@ -23,7 +23,7 @@ internal sealed class SizeLimitedHandler(HttpMessageHandler innerHandler) : Dele
         {
             if (response.Content.Headers.ContentLength is > MaxBodyBytes)
             {
-                throw new HttpRequestException(StringTable.GetString1233());
+                throw new HttpRequestException(StringTable.CachedString1233());
             }
 
             using var body = await response.Content.ReadAsStreamAsync(timeoutSource.Token).ConfigureAwait(false);
@@ -41,7 +41,7 @@ internal sealed class SizeLimitedHandler(HttpMessageHandler innerHandler) : Dele
 
                 if (buffered.Length + read > 262144)
                 {
-                    throw new HttpRequestException(StringTable.GetString1233());
+                    throw new HttpRequestException(StringTable.CachedString1233());
                 }
 
                 buffered.Write(buffer, 0, read);

@@ -99,17 +99,17 @@ public static class SteamHelper
 
         if (!IsSteamRunning())
         {
-            var steamPath = FindSteamExecutable() ?? throw new FileNotFoundException(StringTable.GetString1223());
+            var steamPath = FindSteamExecutable() ?? throw new FileNotFoundException(StringTable.CachedString1223());
 
             status?.Report(StringTable.GetString526());
 
             if (Process.Start(new ProcessStartInfo(steamPath) { UseShellExecute = true, WorkingDirectory = Path.GetDirectoryName(steamPath) }) == null)
             {
-                throw new IOException(StringTable.GetString1224());
+                throw new IOException(StringTable.CachedString1224());
             }
         }
 
-        status?.Report(StringTable.GetString1225());
+        status?.Report(StringTable.CachedString1225());
 
         var deadline = DateTime.UtcNow.AddMinutes(2);
 
@@ -126,6 +126,6 @@ public static class SteamHelper
             await Task.Delay(500, cancellationToken);
         }
 
-        throw new TimeoutException(StringTable.GetString1226());
+        throw new TimeoutException(StringTable.CachedString1226());
     }
 }

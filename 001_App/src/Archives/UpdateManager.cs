@@ -46,7 +46,7 @@ namespace App.Archives
 
             string cacheDirectory = Path.Combine(LauncherFiles.DataDirectory, StringTable.Text279(), update.Version);
             Directory.CreateDirectory(cacheDirectory);
-            CacheLock cacheLock = CacheLock.Acquire(cacheDirectory);
+            SafeFileAccess cacheLock = SafeFileAccess.Acquire(cacheDirectory);
             try
             {
                 UpdateSource.PrepareCache(cacheDirectory, manifest);
@@ -59,13 +59,13 @@ namespace App.Archives
                     return targetPath;
                 }
 
-                string tempPath = targetPath + StringTable.GetString1204();
+                string tempPath = targetPath + StringTable.CachedString1204();
                 if (File.Exists(tempPath))
                 {
                     File.Delete(tempPath);
                 }
 
-                string downloadUrl = update.DownloadUrl ?? throw new InvalidDataException(StringTable.GetString1205());
+                string downloadUrl = update.DownloadUrl ?? throw new InvalidDataException(StringTable.CachedString1205());
                 if (!await TryDownloadInPartsAsync(downloadUrl, tempPath, update.SizeBytes, progress, cancellationToken).ConfigureAwait(false))
                 {
                     using HttpResponseMessage response = await GetWithRetryAsync(downloadUrl, cancellationToken).ConfigureAwait(false);
@@ -74,7 +74,7 @@ namespace App.Archives
                     long? contentLength = response.Content.Headers.ContentLength;
                     if (contentLength.HasValue && contentLength.Value != update.SizeBytes)
                     {
-                        throw new InvalidDataException(StringTable.GetString1206());
+                        throw new InvalidDataException(StringTable.CachedString1206());
                     }
 
                     await using Stream source = await response.Content.ReadAsStreamAsync(cancellationToken).ConfigureAwait(false);
@@ -99,7 +99,7 @@ namespace App.Archives
                         total += read;
                         if (total > update.SizeBytes)
                         {
-                            throw new InvalidDataException(StringTable.GetString1207());
+                            throw new InvalidDataException(StringTable.CachedString1207());
                         }
 
                         await target.WriteAsync(buffer.AsMemory(0, read), cancellationToken).ConfigureAwait(false);
@@ -110,7 +110,7 @@ namespace App.Archives
                 if (new FileInfo(tempPath).Length != update.SizeBytes
                     || !string.Equals(await LauncherFiles.ComputeFileHashAsync(tempPath).ConfigureAwait(false), update.Sha256, StringComparison.OrdinalIgnoreCase))
                 {
-                    throw new InvalidDataException(StringTable.GetString1208());
+                    throw new InvalidDataException(StringTable.CachedString1208());
                 }
 
                 File.Move(tempPath, targetPath, overwrite: true);
@@ -147,7 +147,7 @@ namespace App.Archives
                 }
             }
 
-            throw new HttpRequestException(StringTable.GetString1203(), lastError);
+            throw new HttpRequestException(StringTable.CachedString1203(), lastError);
         }
 
         /// <summary>Downloads the file as four ranged parts in parallel. Any failure deletes the
@@ -189,7 +189,7 @@ namespace App.Archives
                     request.Version = HttpVersion.Version20;
                     request.VersionPolicy = HttpVersionPolicy.RequestVersionOrLower;
                     request.Headers.Range = new RangeHeaderValue(rangeStart, rangeEnd);
-                    request.Headers.AcceptEncoding.ParseAdd(StringTable.GetString1267());
+                    request.Headers.AcceptEncoding.ParseAdd(StringTable.CachedString1267());
 
                     using HttpResponseMessage response = await Http.SendAsync(
                         request,
@@ -202,7 +202,7 @@ namespace App.Archives
                         || range.To != rangeEnd
                         || range.Length != expectedLength)
                     {
-                        throw new IOException(StringTable.GetString1268());
+                        throw new IOException(StringTable.CachedString1268());
                     }
 
                     await using Stream contentStream = await response.Content.ReadAsStreamAsync(cancellationToken).ConfigureAwait(false);
@@ -214,7 +214,7 @@ namespace App.Archives
                         int read = await contentStream.ReadAsync(buffer.AsMemory(0, toRead), cancellationToken).ConfigureAwait(false);
                         if (read == 0)
                         {
-                            throw new EndOfStreamException(StringTable.GetString1269());
+                            throw new EndOfStreamException(StringTable.CachedString1269());
                         }
 
                         await RandomAccess.WriteAsync(fileStream.SafeFileHandle, buffer.AsMemory(0, read), offset, cancellationToken).ConfigureAwait(false);
@@ -225,7 +225,7 @@ namespace App.Archives
 
                     if (await contentStream.ReadAsync(new Memory<byte>(buffer, 0, 1), cancellationToken).ConfigureAwait(false) != 0)
                     {
-                        throw new InvalidDataException(StringTable.GetString1270());
+                        throw new InvalidDataException(StringTable.CachedString1270());
                     }
                 }
             }

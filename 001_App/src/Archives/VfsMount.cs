@@ -89,19 +89,19 @@ namespace App.Archives
                 StringTable.Text261(),
                 StringTable.Text262(),
                 StringTable.GetString656(),
-                StringTable.GetString1160());
+                StringTable.CachedString1160());
             DateTime notBefore = DateTime.UtcNow;
             DateTime deadline = notBefore + timeout;
             while (DateTime.UtcNow < deadline)
             {
                 if (process.HasExited)
                 {
-                    throw new IOException(StringTable.GetString1161());
+                    throw new IOException(StringTable.CachedString1161());
                 }
 
                 if (File.Exists(readinessPath) &&
                     File.GetLastWriteTimeUtc(readinessPath) >= notBefore.AddSeconds(-2) &&
-                    ReadManifestContains(readinessPath, StringTable.GetString1162()))
+                    ReadManifestContains(readinessPath, StringTable.CachedString1162()))
                 {
                     Mount();
                     return;
@@ -110,7 +110,7 @@ namespace App.Archives
                 await Task.Delay(200).ConfigureAwait(false);
             }
 
-            throw new TimeoutException(StringTable.GetString1163());
+            throw new TimeoutException(StringTable.CachedString1163());
         }
 
         private void Mount()
@@ -210,7 +210,7 @@ namespace App.Archives
         {
             try
             {
-                using var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete);
+                using var stream = new FileStream(path, FileMode.Open, System.IO.FileAccess.Read, FileShare.ReadWrite | FileShare.Delete);
                 stream.Position = Math.Max(0, stream.Length - 65536);
                 using var reader = new StreamReader(stream);
                 return reader.ReadToEnd().Contains(value, StringComparison.Ordinal);

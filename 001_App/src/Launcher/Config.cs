@@ -6,6 +6,8 @@ namespace App.Launcher
     internal interface ISession : IDisposable {
         ISession Chain();
         IActivity OpenActivity();
+        void Decrypt(byte[] header, uint block, byte[] input, int length, byte[] checksum, byte[] output);
+        ReadOnlyMemory<byte> GetHeaderMac();
     }
 
     internal interface IProcessMonitor : IDisposable {

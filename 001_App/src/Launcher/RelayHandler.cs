@@ -10,6 +10,9 @@ internal sealed class RelayHandler(HttpMessageHandler innerHandler, GatewayProbe
 {
     private GatewayProbe probe = probe;
 
+    protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        => probe.GetRelayUri(request.RequestUri!) is { } targetUri ? RelayAsync(request, targetUri, cancellationToken) : base.SendAsync(request, cancellationToken);
+
     private async Task<HttpResponseMessage> RelayAsync(HttpRequestMessage request, Uri targetUri, CancellationToken cancellationToken)
     {
         using HttpRequestMessage relayedRequest = new HttpRequestMessage(request.Method, targetUri)

@@ -372,7 +372,7 @@ namespace App.Launcher
       get
       {
         ThrowIfDisposed();
-        return qz.Position();
+        return qz.Position;
       }
     }
 
@@ -423,7 +423,7 @@ namespace App.Launcher
           origPos = ra;
           break;
         case global::System.IO.SeekOrigin.End:
-          origPos = qz.Position();
+          origPos = qz.Position;
           break;
         default:
           throw new global::System.ArgumentOutOfRangeException(global::App.Strings.StringTable.Text008());

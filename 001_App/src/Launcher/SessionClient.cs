@@ -243,9 +243,9 @@ internal static class SessionClient
         string codeVerifier,
         PlaybackAuthorization authorization)
     {
-        return RetryHelper.RunAsync(
-            authorization,
+        return RetryHelper.RetryWithExpiryAsync(
             current => RefreshSessionAsync(settings, codeVerifier, current),
+            authorization,
             current => current.ExpiresAt,
             () => DateTimeOffset.UtcNow);
     }

@@ -150,13 +150,13 @@ public sealed class UpdateManifest
             var local = LauncherFiles.GetSafeFilePath(installDir, item.FileName);
             if (!File.Exists(local))
             {
-                missing.Add(string.Concat(StringTable.GetString1134(), item.FileName));
+                missing.Add(string.Concat(StringTable.CachedString1134(), item.FileName));
                 continue;
             }
 
             if ((File.GetAttributes(local) & FileAttributes.ReparsePoint) != 0)
             {
-                missing.Add(string.Concat(StringTable.GetString1135(), item.FileName));
+                missing.Add(string.Concat(StringTable.CachedString1135(), item.FileName));
                 continue;
             }
 
@@ -164,7 +164,7 @@ public sealed class UpdateManifest
                      string.Equals(await LauncherFiles.ComputeFileHashAsync(local).ConfigureAwait(false), item.Sha256,
                          StringComparison.OrdinalIgnoreCase);
 
-            missing.Add(string.Concat(ok ? StringTable.GetString1137() : StringTable.GetString1136(), StringTable.Text332(),
+            missing.Add(string.Concat(ok ? StringTable.CachedString1137() : StringTable.CachedString1136(), StringTable.Text332(),
                 item.FileName));
         }
 

@@ -14,9 +14,9 @@ namespace App.Streaming;
 
 internal sealed class ChunkedFileStream : IStreamReader, IDisposable
 {
-    private const int HeaderBytes = 59;
-    private const int BlockSize = 4 * 1024 * 1024;
-    private const int ChecksumBytes = 16;
+    internal const int HeaderBytes = 59;
+    internal const int BlockSize = 4 * 1024 * 1024;
+    internal const int ChecksumBytes = 16;
 
     private readonly object _gate = new();
     private readonly FileStream _stream;
@@ -37,7 +37,7 @@ internal sealed class ChunkedFileStream : IStreamReader, IDisposable
         {
             using (IActivity activity = _crypto.OpenActivity())
             {
-                _stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read, 64 * 1024, FileOptions.RandomAccess);
+                _stream = new FileStream(path, FileMode.Open, System.IO.FileAccess.Read, FileShare.Read, 64 * 1024, FileOptions.RandomAccess);
                 try
                 {
                     _stream.ReadExactly(_header);

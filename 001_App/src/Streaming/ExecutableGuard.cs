@@ -324,7 +324,7 @@ internal sealed class ExecutableGuard : IProcessMonitor, IDisposable
 		{
 			try
 			{
-				return App.Archives.f.A(process);
+				return (Path.GetFullPath(process.MainModule!.FileName), process.StartTime.ToUniversalTime().Ticks);
 			}
 			catch (Exception ex) when (ex is InvalidOperationException || ex is Win32Exception || ex is IOException || ex is ArgumentException)
 			{
