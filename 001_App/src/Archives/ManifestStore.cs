@@ -8,14 +8,7 @@ internal static class ManifestStore
     /// Throws when the path or any folder above it is a link or another reparse point, which could
     /// send the launcher's file operations somewhere else.
     /// </summary>
-    internal static void EnsureNotReparsePath(string path)
-    {
-        for (var current = new DirectoryInfo(Path.GetFullPath(path)); current != null; current = current.Parent)
-        {
-            if (current.Exists && (current.Attributes & FileAttributes.ReparsePoint) != 0)
-                throw new IOException("A folder on the path is a link: " + current.FullName);
-        }
-    }
+    internal static void EnsureNotReparsePath(string path) => ProtectedSession.EnsureNoReparsePoints(Path.GetFullPath(path));
 
     /// <summary>
     /// Makes the pending manifest of a finished install the one stored beside the mods: it

@@ -298,7 +298,7 @@ internal sealed class ProtectedSession : IDisposable
             false);
     }
 
-    private static void EnsureNoReparsePoints(string directory)
+    internal static void EnsureNoReparsePoints(string directory)
     {
         for (var current = new DirectoryInfo(directory);
             current != null;

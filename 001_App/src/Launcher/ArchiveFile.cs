@@ -1,5 +1,4 @@
 using System;
-using System.Buffers.Binary;
 using System.IO;
 using System.Security.Cryptography;
 using System.Threading;
@@ -33,10 +32,7 @@ internal static class ArchiveFile
             using FileStream stream = new(path, FileMode.Open, FileAccess.Read, FileShare.Read);
             Span<byte> header = stackalloc byte[19];
             stream.ReadExactly(header);
-            return header[..7].SequenceEqual("SPVEP01"u8)
-                && BinaryPrimitives.ReadInt32LittleEndian(header.Slice(7, 4)) == ChunkedFileStream.BlockSize
-                && BinaryPrimitives.ReadInt64LittleEndian(header.Slice(11, 8)) == plainSize
-                && stream.Length == GetEncryptedLength(plainSize);
+            return ChunkedFileStream.HasValidLayout(header, plainSize, stream.Length);
         }
         catch (IOException)
         {

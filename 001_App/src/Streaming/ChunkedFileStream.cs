@@ -42,10 +42,7 @@ internal sealed class ChunkedFileStream : IStreamReader, IDisposable
                 {
                     _stream.ReadExactly(_header);
                     _plainSize = BinaryPrimitives.ReadInt64LittleEndian(_header.AsSpan(11, 8));
-                    if (!_header.AsSpan(0, 7).SequenceEqual("SPVEP01"u8) ||
-                        BinaryPrimitives.ReadInt32LittleEndian(_header.AsSpan(7, 4)) != BlockSize ||
-                        _plainSize != expectedPlainSize ||
-                        _plainSize < 0 || _stream.Length != ArchiveFile.GetEncryptedLength(_plainSize) ||
+                    if (!HasValidLayout(_header, expectedPlainSize, _stream.Length) ||
                         !_header.AsSpan(19, 32).SequenceEqual(_crypto.GetHeaderMac().Span))
                         throw new InvalidDataException(StringTable.GetString859());
                     activity.Run();
@@ -62,6 +59,19 @@ internal sealed class ChunkedFileStream : IStreamReader, IDisposable
             _crypto.Dispose();
             throw;
         }
+    }
+
+    /// <summary>
+    /// Checks the first 19 header bytes against the format, block size and expected plain size,
+    /// and the file length against what that size needs. Needs no key.
+    /// </summary>
+    internal static bool HasValidLayout(ReadOnlySpan<byte> header, long expectedPlainSize, long fileLength)
+    {
+        long plainSize = BinaryPrimitives.ReadInt64LittleEndian(header.Slice(11, 8));
+        return header[..7].SequenceEqual("SPVEP01"u8) &&
+            BinaryPrimitives.ReadInt32LittleEndian(header.Slice(7, 4)) == BlockSize &&
+            plainSize == expectedPlainSize &&
+            plainSize >= 0 && fileLength == ArchiveFile.GetEncryptedLength(plainSize);
     }
 
     public long Position => _plainSize;
