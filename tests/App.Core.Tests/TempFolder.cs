@@ -1,3 +1,5 @@
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace App.Core.Tests;
 
 /// <summary>A fresh folder per test, removed afterwards.</summary>
@@ -14,4 +16,16 @@ public abstract class TempFolder : IDisposable
     }
 
     public void Dispose() => Directory.Delete(Root, true);
+}
+
+/// <summary>
+/// The launcher's data folder, under LocalApplicationData, lies in a temp folder for every test;
+/// the tests run one at a time, since the settings there and the gateway switch are shared.
+/// </summary>
+internal static class DataHome
+{
+#pragma warning disable CA2255
+    [System.Runtime.CompilerServices.ModuleInitializer]
+#pragma warning restore CA2255
+    internal static void Set() => Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory("launcher-data-").FullName);
 }
