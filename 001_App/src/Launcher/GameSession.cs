@@ -75,9 +75,15 @@ internal static class GameSession
         }
         finally
         {
-            mount?.Dispose();
             playing(false);
-            Launcher2.RelaunchProcess(settings.GameRoot)?.Dispose();
+            try
+            {
+                mount?.Dispose();
+            }
+            finally
+            {
+                Launcher2.RelaunchProcess(settings.GameRoot)?.Dispose();
+            }
         }
     }
 
