@@ -80,12 +80,12 @@ internal static class LauncherJobs
         string modsFolder = Path.Combine(settings.GameRoot, StringTable.Text135(), StringTable.Text268(), StringTable.Text269());
         string verifyListPath = Path.Combine(LauncherFiles.DataDirectory, StringTable.Text280());
         File.WriteAllText(verifyListPath, JsonSerializer.Serialize(catalog));
-        foreach (ModFileEntry mod in catalog.Mods)
+        string intact = StringTable.CachedString1137() + StringTable.Text332();
+        foreach (var (mod, state) in catalog.Mods.Zip(await catalog.VerifyFilesAsync(modsFolder).ConfigureAwait(false)))
         {
-            string target = LauncherFiles.GetSafeFilePath(modsFolder, mod.FileName);
-            if (File.Exists(target) && new FileInfo(target).Length == mod.SizeBytes &&
-                string.Equals(await LauncherFiles.ComputeFileHashAsync(target).ConfigureAwait(false), mod.Sha256, StringComparison.OrdinalIgnoreCase))
+            if (state.StartsWith(intact, StringComparison.Ordinal))
                 continue;
+            string target = LauncherFiles.GetSafeFilePath(modsFolder, mod.FileName);
             string temporary = target + StringTable.Text132();
             File.Delete(temporary);
             await EncryptedFile.DecryptFileAsync(EncryptedFile.ResolvePath(workFolder, mod.FileName), temporary, mod, cancellationToken).ConfigureAwait(false);
