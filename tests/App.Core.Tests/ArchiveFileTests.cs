@@ -2,6 +2,7 @@ using System.Buffers.Binary;
 using System.Security.Cryptography;
 using App.Launcher;
 using App.Streaming;
+using App.Strings;
 using Xunit;
 
 namespace App.Core.Tests;
@@ -81,5 +82,16 @@ public sealed class ArchiveFileTests : TempFolder
         File.WriteAllBytes(path, encrypted[..^1]);
         Assert.False(ArchiveFile.TryVerifyHeader(path, plain.Length));
         Assert.False(await ArchiveFile.VerifyStreamHashAsync(path, session, plain.Length, sha256, default));
+    }
+
+    [Fact]
+    public async Task DecryptingOntoAFileThatIsAlreadyThereLeavesThatFileAsItWas()
+    {
+        string input = Write("mod.pak.enc", StringTable.Text098() + new string('0', 64));
+        string output = Write("mod.pak", "the player's own file");
+        var mod = new ModFileEntry { FileName = "mod.pak", SizeBytes = 1, Sha256 = new string('0', 64) };
+
+        await Assert.ThrowsAsync<IOException>(() => EncryptedFile.DecryptFileAsync(input, output, mod));
+        Assert.Equal("the player's own file", File.ReadAllText(output));
     }
 }

@@ -289,7 +289,7 @@ internal sealed class MirrorFileSystem : IDokanOperations, IDisposable
             return mode != FileMode.CreateNew ? DokanResult.Success : DokanResult.FileExists;
         }
 
-        if (!IsTrustedProcess(info))
+        if (!_entries.ContainsKey(fileName) && !IsTrustedProcess(info))
             return DokanResult.AccessDenied;
 
         if (_entries.TryGetValue(fileName, out FileRecord entry))
@@ -610,7 +610,7 @@ internal sealed class MirrorFileSystem : IDokanOperations, IDisposable
             {
                 lock (stream)
                 {
-                    stream.Position = offset;
+                    stream.Position = offset >= 0 ? offset : stream.Length;
                     stream.Write(buffer, 0, buffer.Length);
                     bytesWritten = buffer.Length;
                 }
@@ -737,7 +737,10 @@ internal sealed class MirrorFileSystem : IDokanOperations, IDisposable
 
     public NtStatus SetAllocationSize(string fileName, long length, IDokanFileInfo info)
     {
-        return SetEndOfFile(fileName, length, info);
+        // Only an allocation below the file's length cuts it; a larger one leaves the length as it is.
+        string scratchPath = ResolveScratchPath(fileName);
+        long current = info.Context is FileStream openStream ? openStream.Length : scratchPath != null && File.Exists(scratchPath) ? new FileInfo(scratchPath).Length : length;
+        return SetEndOfFile(fileName, Math.Min(length, current), info);
     }
 
     public NtStatus SetFileAttributes(string fileName, FileAttributes attributes, IDokanFileInfo info)

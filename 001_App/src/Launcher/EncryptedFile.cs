@@ -306,11 +306,13 @@ public static class EncryptedFile
 
     public static async Task DecryptFileAsync(string inputPath, string outputPath, ModFileEntry entry, CancellationToken ct = default)
     {
+        bool created = false;
         try
         {
             if (await HasFileMagicAsync(inputPath, ct).ConfigureAwait(false))
             {
                 await using FileStream output = new(outputPath, FileMode.CreateNew, FileAccess.Write, FileShare.None, ChunkSize, FileOptions.SequentialScan | FileOptions.Asynchronous);
+                created = true;
                 (byte[] hash, long length) = await DecryptAndHashAsync(inputPath, output, ct).ConfigureAwait(false);
                 if (length != entry.SizeBytes || !Convert.ToHexString(hash).Equals(entry.Sha256, StringComparison.OrdinalIgnoreCase))
                     throw new InvalidDataException(StringTable.GetString892() + entry.FileName);
@@ -322,6 +324,7 @@ public static class EncryptedFile
             {
                 if (plain.Length != entry.SizeBytes || !Convert.ToHexString(SHA256.HashData(plain)).Equals(entry.Sha256, StringComparison.OrdinalIgnoreCase))
                     throw new InvalidDataException(StringTable.GetString892() + entry.FileName);
+                created = true;
                 await File.WriteAllBytesAsync(outputPath, plain, ct).ConfigureAwait(false);
             }
             finally
@@ -333,7 +336,7 @@ public static class EncryptedFile
         {
             try
             {
-                if (File.Exists(outputPath))
+                if (created && File.Exists(outputPath))
                     File.Delete(outputPath);
             }
             catch

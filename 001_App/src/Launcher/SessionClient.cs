@@ -88,7 +88,7 @@ internal static class SessionClient
         // The ban check runs before the status check, so CheckForBanAsync sees the response
         // whatever its status code.
         await ResponseValidator.CheckForBanAsync(response).ConfigureAwait(false);
-        if (!response.IsSuccessStatusCode)
+        if (!response.IsSuccessStatusCode && response.StatusCode != HttpStatusCode.UpgradeRequired)
         {
             throw new CorruptRecordException(StringTable.GetString879(), (int)response.StatusCode);
         }
