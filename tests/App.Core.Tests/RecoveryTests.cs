@@ -59,7 +59,7 @@ public sealed class RecoveryTests : TempFolder
         Write(Path.Combine(DataDirectory, "backups", "Game.ini"), "saved");
         string pending = Write(Path.Combine(DataDirectory, StringTable.Text328()), "pending manifest");
 
-        await Launcher2.InstallUpdateAsync(GameRoot, DataDirectory, skipProcessCheck: true);
+        await DeferredInstaller.InstallUpdateAsync(GameRoot, DataDirectory, skipProcessCheck: true);
 
         Assert.False(File.Exists(verifyList));
         Assert.False(File.Exists(restore));
@@ -77,7 +77,7 @@ public sealed class RecoveryTests : TempFolder
             $"{{\"SchemaVersion\":1,\"Version\":\"1\",\"Mods\":[{{\"FileName\":\"{mod}\",\"SizeBytes\":7,\"Sha256\":\"{StringTable.Text166()}\"}}]}}");
         string pending = Write(Path.Combine(DataDirectory, StringTable.Text328()), "pending manifest");
 
-        var error = await Assert.ThrowsAsync<InvalidDataException>(() => Launcher2.InstallUpdateAsync(GameRoot, DataDirectory, skipProcessCheck: true));
+        var error = await Assert.ThrowsAsync<InvalidDataException>(() => DeferredInstaller.InstallUpdateAsync(GameRoot, DataDirectory, skipProcessCheck: true));
 
         Assert.Contains(mod, error.Message);
         Assert.True(File.Exists(verifyList));

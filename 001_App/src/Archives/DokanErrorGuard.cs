@@ -8,7 +8,7 @@ internal static class DokanErrorGuard
     /// Runs a Dokan mount step and turns the driver's DokanException into an IOException naming
     /// the mount point, so that callers handle a failed mount as any other file system error.
     /// </summary>
-    internal static T Create2<T>(string mountPoint, Func<T> create)
+    internal static T Create<T>(string mountPoint, Func<T> create)
     {
         try
         {

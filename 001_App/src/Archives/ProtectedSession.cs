@@ -136,7 +136,7 @@ internal sealed class ProtectedSession : IDisposable
                 session,
                 firstOpenBudget);
             dokan = new Dokan(new NullLogger());
-            instance = DokanErrorGuard.Create2(
+            instance = DokanErrorGuard.Create(
                 targetIdentity,
                 () => new DokanInstanceBuilder(dokan)
                     .ConfigureOptions(x =>

@@ -21,7 +21,7 @@ namespace App.Archives
         private readonly string _launcherRoot;
         private readonly string _protectedCachePath;
         private readonly string _mountPoint;
-        private readonly Manifest2 _manifest;
+        private readonly MountManifest _manifest;
         private Dokan? _dokan;
         private DokanInstance? _instance;
         private bool _disposed;
@@ -31,7 +31,7 @@ namespace App.Archives
             string manifestPath,
             string launcherRoot,
             string protectedCachePath,
-            Manifest2 manifest)
+            MountManifest manifest)
         {
             _manifestPath = manifestPath;
             _launcherRoot = launcherRoot;
@@ -41,7 +41,7 @@ namespace App.Archives
         }
 
         public static VfsMount Create(
-            Manifest2 manifest,
+            MountManifest manifest,
             string launcherRoot,
             string protectedCachePath,
             string manifestPath)
@@ -155,7 +155,7 @@ namespace App.Archives
                     _launcherRoot,
                     operationLogPath);
                 _dokan = new Dokan(new NullLogger());
-                _instance = DokanErrorGuard.Create2<DokanInstance>(
+                _instance = DokanErrorGuard.Create<DokanInstance>(
                     _mountPoint,
                     () => new DokanInstanceBuilder(_dokan)
                         .ConfigureOptions(ConfigureOptions)
@@ -280,7 +280,7 @@ namespace App.Archives
 
             launcherRoot = Path.GetFullPath(launcherRoot);
             protectedCachePath = Path.GetFullPath(protectedCachePath);
-            Manifest2 manifest = JsonSerializer.Deserialize<Manifest2>(File.ReadAllText(manifestPath))
+            MountManifest manifest = JsonSerializer.Deserialize<MountManifest>(File.ReadAllText(manifestPath))
                 ?? throw new InvalidDataException(StringTable.GetString654());
             ValidateManifest(manifest, launcherRoot, protectedCachePath);
 
@@ -322,7 +322,7 @@ namespace App.Archives
         }
 
         private static void ValidateManifest(
-            Manifest2 manifest,
+            MountManifest manifest,
             string launcherRoot,
             string protectedCachePath)
         {
@@ -389,7 +389,7 @@ namespace App.Archives
             return DokanInstaller.IsInstalled();
         }
 
-        private static void WriteManifest(string path, Manifest2 manifest)
+        private static void WriteManifest(string path, MountManifest manifest)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(path)!);
             string temp = path + StringTable.Text132();

@@ -124,7 +124,7 @@ public static class DokanInstaller
 		{
 			return false;
 		}
-		return NativeLoader2.TryLoad();
+		return DokanLibraryLoader.TryLoad();
 	}
 
 	public static void Uninstall()

@@ -82,7 +82,7 @@ internal static class GameSession
             }
             finally
             {
-                Launcher2.RelaunchProcess(settings.GameRoot)?.Dispose();
+                DeferredInstaller.RelaunchProcess(settings.GameRoot)?.Dispose();
             }
         }
     }
@@ -108,7 +108,7 @@ internal static class GameSession
     {
         string cacheRoot = Path.Combine(LauncherFiles.DataDirectory, StringTable.Text283(), Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(cacheRoot);
-        var manifest = new Manifest2
+        var manifest = new MountManifest
         {
             Target = Path.Combine(gameRoot, StringTable.Text135(), StringTable.Text261(), StringTable.Text262(), StringTable.GetString656(), StringTable.GetString657()),
             CacheRoot = cacheRoot,

@@ -106,7 +106,7 @@ internal static class LauncherJobs
     {
         Directory.CreateDirectory(LauncherFiles.DataDirectory);
         string archive = Path.Combine(LauncherFiles.DataDirectory, "report-" + DateTime.UtcNow.ToString("yyyyMMdd-HHmmss", CultureInfo.InvariantCulture) + ".zip");
-        Diagnostics2.WriteArchive(archive, message, LauncherFiles.DataDirectory);
+        DiagnosticsArchive.WriteArchive(archive, message, LauncherFiles.DataDirectory);
         await ReportClient.SendReportAsync(settings, message).ConfigureAwait(false);
         return archive;
     }

@@ -119,7 +119,7 @@ namespace ScumLauncher
                     }
                     // Blocks the startup thread until the task finishes, and its integer result
                     // becomes the process exit code.
-                    Shutdown(Launcher2.WaitForExitThenRun(processId, initialCreationTimeUtcTicks, e.Args[3], e.Args[4]).GetAwaiter().GetResult());
+                    Shutdown(DeferredInstaller.WaitForExitThenRun(processId, initialCreationTimeUtcTicks, e.Args[3], e.Args[4]).GetAwaiter().GetResult());
                 }
                 catch
                 {

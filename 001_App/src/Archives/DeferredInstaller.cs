@@ -10,7 +10,7 @@ using App.Strings;
 
 namespace App.Archives;
 
-public static class Launcher2
+public static class DeferredInstaller
 {
     private static class GameRunningProbeCache
     {

@@ -8,7 +8,7 @@ using App.Strings;
 
 namespace App.Archives;
 
-internal static class NativeLoader2
+internal static class DokanLibraryLoader
 {
     private static readonly object SyncRoot = new();
     private static bool resolverRegistered;
@@ -92,7 +92,7 @@ internal static class NativeLoader2
             }
 
             fileLock = SafeFileAccess.OpenRead(dllPath);
-            libraryHandle = NativeLibrary.Load(dllPath, typeof(NativeLoader2).Assembly, DllImportSearchPath.System32);
+            libraryHandle = NativeLibrary.Load(dllPath, typeof(DokanLibraryLoader).Assembly, DllImportSearchPath.System32);
 
             libraryLock = fileLock;
             directoryLock = systemDirectoryLock;

@@ -9,7 +9,7 @@ using App.Strings;
 
 namespace App.Archives;
 
-internal static class Diagnostics2
+internal static class DiagnosticsArchive
 {
     private static readonly string[] Keywords = [StringTable.GetString804(), StringTable.GetString805(), StringTable.GetString806(), StringTable.GetString807(), StringTable.GetString808(), StringTable.GetString809(), StringTable.GetString810(), StringTable.GetString811(), StringTable.GetString812(), StringTable.GetString813(), StringTable.GetString397(), StringTable.GetString814(), StringTable.GetString815()];
 

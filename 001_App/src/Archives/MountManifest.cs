@@ -19,7 +19,7 @@ internal sealed class FileRecord
     public string Sha256 { get; set; } = StringTable.Text017();
 }
 
-internal sealed class Manifest2
+internal sealed class MountManifest
 {
     [JsonPropertyName("Target")]
     public string Target { get; set; } = StringTable.Text017();
