@@ -87,7 +87,7 @@ public static class DeferredInstaller
             dataDirectory = global::System.IO.Path.GetFullPath(dataDirectory);
             ManifestStore.EnsureNotReparsePath(dataDirectory);
             using var semaphore = new global::System.Threading.Semaphore(1, 1,
-                semaphoreName ?? StringTable.lm());
+                semaphoreName ?? StringTable.DeferredInstallSemaphoreName());
 
             if (!semaphore.WaitOne(0))
                 return 0;
@@ -125,7 +125,7 @@ public static class DeferredInstaller
         }
         catch (global::System.Exception ex)
         {
-            WriteLog(dataDirectory, StringTable.lN() + ex);
+            WriteLog(dataDirectory, StringTable.DeferredInstallFailedPrefix() + ex);
             return 1;
         }
     }
@@ -143,7 +143,7 @@ public static class DeferredInstaller
 
         if (!skipProcessCheck && LauncherFiles.IsGameRunning())
             throw new global::System.IO.IOException(
-                StringTable.ll());
+                StringTable.GameRunningMessage());
 
         string verifyListPath = global::System.IO.Path.Combine(dataDirectory, StringTable.Text280());
         string manifestPath = global::System.IO.Path.Combine(dataDirectory, StringTable.Text328());
@@ -158,7 +158,7 @@ public static class DeferredInstaller
             .ConfigureAwait(false);
         LauncherFiles.CleanupOldFiles(dataDirectory);
         WriteLog(dataDirectory,
-            StringTable.lM());
+            StringTable.UpdateInstalledMessage());
     }
 
     private static bool HasPendingWork(string dataDirectory)

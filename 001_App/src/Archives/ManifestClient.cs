@@ -134,7 +134,7 @@ public static class ManifestClient
         response.EnsureSuccessStatusCode();
         if (response.Content.Headers.ContentLength is { } declared && declared > MaximumBytes)
         {
-            throw new InvalidDataException(StringTable.Lh());
+            throw new InvalidDataException(StringTable.ManifestTooLargeMessage());
         }
         await using Stream stream = await response.Content.ReadAsStreamAsync(cancellationToken).ConfigureAwait(false);
         using var memory = new MemoryStream();
@@ -144,7 +144,7 @@ public static class ManifestClient
         while ((read = await stream.ReadAsync(buffer, cancellationToken).ConfigureAwait(false)) > 0)
         {
             total += read;
-            if (total > MaximumBytes) { throw new InvalidDataException(StringTable.Lh()); }
+            if (total > MaximumBytes) { throw new InvalidDataException(StringTable.ManifestTooLargeMessage()); }
             await memory.WriteAsync(buffer.AsMemory(0, read), cancellationToken).ConfigureAwait(false);
         }
         SignedManifest document = Parse(Encoding.UTF8.GetString(memory.ToArray()));

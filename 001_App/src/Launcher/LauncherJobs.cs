@@ -76,7 +76,7 @@ internal static class LauncherJobs
     {
         string workFolder = await PackageDownloader.DownloadPackageAsync(catalog, Path.Combine(LauncherFiles.DataDirectory, StringTable.Text283()), progress, details, cancellationToken).ConfigureAwait(false);
         if (LauncherFiles.IsGameRunning())
-            throw new IOException(StringTable.ll());
+            throw new IOException(StringTable.GameRunningMessage());
         string modsFolder = Path.Combine(settings.GameRoot, StringTable.Text135(), StringTable.Text268(), StringTable.Text269());
         string verifyListPath = Path.Combine(LauncherFiles.DataDirectory, StringTable.Text280());
         File.WriteAllText(verifyListPath, JsonSerializer.Serialize(catalog));

@@ -2582,7 +2582,7 @@ namespace App.Strings
             return Cache[1280] ?? DecodeAndCache(1280, 0, 0);
         }
 
-        public static string Lh()
+        public static string ManifestTooLargeMessage()
         {
             return Cache[1281] ?? DecodeAndCache(1281, 0, 0);
         }
@@ -2657,22 +2657,22 @@ namespace App.Strings
             return Cache[1295] ?? DecodeAndCache(1295, 0, 0);
         }
 
-        public static string lM()
+        public static string UpdateInstalledMessage()
         {
             return Cache[1296] ?? DecodeAndCache(1296, 0, 0);
         }
 
-        public static string lN()
+        public static string DeferredInstallFailedPrefix()
         {
             return Cache[1297] ?? DecodeAndCache(1297, 0, 0);
         }
 
-        public static string ll()
+        public static string GameRunningMessage()
         {
             return Cache[1298] ?? DecodeAndCache(1298, 0, 0);
         }
 
-        public static string lm()
+        public static string DeferredInstallSemaphoreName()
         {
             return Cache[1299] ?? DecodeAndCache(1299, 0, 0);
         }
