@@ -11,7 +11,7 @@ namespace App.Launcher;
 
 internal static partial class StaleFileCleaner
 {
-    // P18: known-format regexes are generated at build time.
+    // Known-format regexes are generated at build time.
     [GeneratedRegex("^[0-9a-f]{32}\\.disabled$", RegexOptions.CultureInvariant)] private static partial Regex DisabledFileRegex();
 
     private static readonly byte[] FooterMarker = [0xE1, 0x12, 0x6F, 0x5A];

@@ -16,7 +16,7 @@ internal static class Updater
     {
         try
         {
-            // H1: validate the complete argument boundary before any trusting is performed.
+            // Validate the complete argument boundary before any trusting is performed.
             if (args.Length != 7 || !int.TryParse(args[1], out int parentProcessId) || !long.TryParse(args[2], out long parentStartTicks) || !long.TryParse(args[5], out long expectedSize) || !Version.TryParse(args[6], out _))
             {
                 throw new InvalidDataException(StringTable.Text288());
@@ -25,7 +25,7 @@ internal static class Updater
             string targetPath = Path.GetFullPath(args[3]);
             string expectedHash = NormalizeHash(args[4]);
             string version = args[6];
-            // M4: the detached updater must be launched only from the launcher executable itself.
+            // The detached updater must be launched only from the launcher executable itself.
             string processPath = Path.GetFullPath(Environment.ProcessPath ?? throw new InvalidOperationException(StringTable.Text289()));
             VerifyVersionPath(processPath, version);
             SafeFileAccess gate = SafeFileAccess.Acquire(Path.GetDirectoryName(processPath)!);
@@ -33,7 +33,7 @@ internal static class Updater
             {
                 UpdatePackageLoader.Verify(processPath, expectedHash, expectedSize, version, () => CatalogClient.DownloadCatalogAsync(StringTable.Text252(), CancellationToken.None).GetAwaiter().GetResult());
 
-                // M3: wait for the operating process instance using its stable kernel start time.
+                // Wait for the operating process instance using its stable kernel start time.
                 WaitForParentExit(parentProcessId, parentStartTicks);
 
                 InstallPackage(targetPath, processPath, expectedHash, expectedSize, version, true, false);
@@ -69,7 +69,7 @@ internal static class Updater
         }
     }
 
-    // H2: open and verify the staged file before any process, backup, file, or registry mutation.
+    // Open and verify the staged file before any process, backup, file, or registry mutation.
     internal static LockedStream OpenVerifiedPackage(string path, string expectedHash, long expectedSize)
     {
         path = Path.GetFullPath(path);
@@ -190,7 +190,7 @@ internal static class Updater
                 {
                     if (relaunch)
                     {
-                        // P1: the completion metadata is intentionally non-authoritative. Failure to
+                        // The completion metadata is intentionally non-authoritative. Failure to
                         // persist it does not invalidate an already verified executable replacement.
                         using (StartDetached(targetPath, targetDirectory))
                         {
@@ -257,7 +257,7 @@ internal static class Updater
         try
         {
             using Process process = Process.GetProcessById(processId);
-            // M3: start-time identity proves this is the same operating process instance.
+            // Start-time identity proves this is the same operating process instance.
             if (process.StartTime.ToUniversalTime().Ticks != startTicks)
             {
                 return;
@@ -287,7 +287,7 @@ internal static class Updater
     private static bool HashMatches(Stream stream, string expectedHash)
     {
         stream.Position = 0;
-        // P3: the manifest hash is public, but comparison stays constant-time with the normal idiom.
+        // The manifest hash is public, but comparison stays constant-time with the normal idiom.
         return CryptographicOperations.FixedTimeEquals(SHA256.HashData(stream), Convert.FromHexString(expectedHash));
     }
 
