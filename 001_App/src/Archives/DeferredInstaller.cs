@@ -2,6 +2,7 @@ using System.Security.Cryptography;
 using System.IO;
 using System.IO.Compression;
 using System.Globalization;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
 using System.Text.Json;
@@ -12,47 +13,41 @@ namespace App.Archives;
 
 public static class DeferredInstaller
 {
-    private static class GameRunningProbeCache
-    {
-        public static global::System.Func<bool> GameRunningProbe;
-    }
-
     public static Process RelaunchProcess(string gameRoot)
     {
         try
         {
-            string text = global::System.Environment.ProcessPath ?? Process.GetCurrentProcess().MainModule?.FileName;
+            string executablePath = Environment.ProcessPath ?? Process.GetCurrentProcess().MainModule?.FileName;
 
-            if (string.IsNullOrWhiteSpace(text) || !File.Exists(text))
+            if (string.IsNullOrWhiteSpace(executablePath) || !File.Exists(executablePath))
                 throw new FileNotFoundException(StringTable.GetString771());
 
             using Process currentProcess = Process.GetCurrentProcess();
-            var startInfo = new ProcessStartInfo(text)
+            var startInfo = new ProcessStartInfo(executablePath)
             {
                 UseShellExecute = false,
                 CreateNoWindow = true,
-                WorkingDirectory = global::System.AppContext.BaseDirectory
+                WorkingDirectory = AppContext.BaseDirectory
             };
 
             startInfo.ArgumentList.Add(StringTable.Text085());
-            startInfo.ArgumentList.Add(currentProcess.Id.ToString(global::System.Globalization.CultureInfo.InvariantCulture));
+            startInfo.ArgumentList.Add(currentProcess.Id.ToString(CultureInfo.InvariantCulture));
             startInfo.ArgumentList.Add(currentProcess.StartTime.ToUniversalTime().Ticks
-                .ToString(global::System.Globalization.CultureInfo.InvariantCulture));
-            startInfo.ArgumentList.Add(global::System.IO.Path.GetFullPath(gameRoot));
-            startInfo.ArgumentList.Add(global::System.IO.Path.GetFullPath(LauncherFiles.DataDirectory));
+                .ToString(CultureInfo.InvariantCulture));
+            startInfo.ArgumentList.Add(Path.GetFullPath(gameRoot));
+            startInfo.ArgumentList.Add(Path.GetFullPath(LauncherFiles.DataDirectory));
             return Process.Start(startInfo);
         }
-        catch (global::System.Exception ex) when (ex is IOException || ex is global::System.UnauthorizedAccessException
-                                                                    || ex is global::System.InvalidOperationException
-                                                                    || ex is global::System.ComponentModel
-                                                                        .Win32Exception)
+        catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException
+                                   || ex is InvalidOperationException
+                                   || ex is Win32Exception)
         {
             LauncherFiles.AppendLog(StringTable.GetString772() + ex.GetType().Name);
             return null;
         }
     }
 
-    internal static async global::System.Threading.Tasks.Task<int> WaitForExitThenRun(int processId, long startTicks, string gameRoot, string dataDirectory)
+    internal static async Task<int> WaitForExitThenRun(int processId, long startTicks, string gameRoot, string dataDirectory)
     {
         if (!IsSamePath(dataDirectory, LauncherFiles.DataDirectory) || !LauncherFiles.IsValidGameRoot(gameRoot))
             return 1;
@@ -75,18 +70,18 @@ public static class DeferredInstaller
         return await RunGuardedAsync(processId, startTicks, gameRoot, LauncherFiles.DataDirectory).ConfigureAwait(false);
     }
 
-    public static async global::System.Threading.Tasks.Task<int> RunGuardedAsync(int processId, long startTicks, string gameRoot, string dataDirectory,
-        string semaphoreName = null, global::System.Func<bool> gameRunningProbe = null)
+    public static async Task<int> RunGuardedAsync(int processId, long startTicks, string gameRoot, string dataDirectory,
+        string semaphoreName = null, Func<bool> gameRunningProbe = null)
     {
         try
         {
             const int requiredStreak = 5;
             const int pollDelayMs = 1000;
 
-            gameRoot = global::System.IO.Path.GetFullPath(gameRoot);
-            dataDirectory = global::System.IO.Path.GetFullPath(dataDirectory);
+            gameRoot = Path.GetFullPath(gameRoot);
+            dataDirectory = Path.GetFullPath(dataDirectory);
             ManifestStore.EnsureNotReparsePath(dataDirectory);
-            using var semaphore = new global::System.Threading.Semaphore(1, 1,
+            using var semaphore = new Semaphore(1, 1,
                 semaphoreName ?? StringTable.DeferredInstallSemaphoreName());
 
             if (!semaphore.WaitOne(0))
@@ -98,7 +93,7 @@ public static class DeferredInstaller
                 while (true)
                 {
                     bool pending = HasPendingWork(dataDirectory);
-                    bool running = (gameRunningProbe ?? GameRunningProbeCache.GameRunningProbe ?? (GameRunningProbeCache.GameRunningProbe = LauncherFiles.IsGameRunning))();
+                    bool running = (gameRunningProbe ?? LauncherFiles.IsGameRunning)();
                     ProcessMode state = policy.Decide(IsProcessAlive(processId, startTicks), running, pending);
                     if (state == ProcessMode.Standby)
                         return 0;
@@ -107,7 +102,7 @@ public static class DeferredInstaller
                     {
                         if (running)
                         {
-                            await global::System.Threading.Tasks.Task.Delay(pollDelayMs).ConfigureAwait(false);
+                            await Task.Delay(pollDelayMs).ConfigureAwait(false);
                             continue;
                         }
 
@@ -115,7 +110,7 @@ public static class DeferredInstaller
                         return 0;
                     }
 
-                    await global::System.Threading.Tasks.Task.Delay(pollDelayMs).ConfigureAwait(false);
+                    await Task.Delay(pollDelayMs).ConfigureAwait(false);
                 }
             }
             finally
@@ -123,7 +118,7 @@ public static class DeferredInstaller
                 semaphore.Release();
             }
         }
-        catch (global::System.Exception ex)
+        catch (Exception ex)
         {
             WriteLog(dataDirectory, StringTable.DeferredInstallFailedPrefix() + ex);
             return 1;
@@ -131,29 +126,29 @@ public static class DeferredInstaller
     }
 
     private static bool IsSamePath(string first, string second)
-        => global::System.IO.Path.IsPathFullyQualified(first) && global::System.IO.Path.IsPathFullyQualified(second) &&
-           string.Equals(global::System.IO.Path.TrimEndingDirectorySeparator(global::System.IO.Path.GetFullPath(first)),
-               global::System.IO.Path.TrimEndingDirectorySeparator(global::System.IO.Path.GetFullPath(second)),
-               global::System.StringComparison.OrdinalIgnoreCase);
+        => Path.IsPathFullyQualified(first) && Path.IsPathFullyQualified(second) &&
+           string.Equals(Path.TrimEndingDirectorySeparator(Path.GetFullPath(first)),
+               Path.TrimEndingDirectorySeparator(Path.GetFullPath(second)),
+               StringComparison.OrdinalIgnoreCase);
 
-    public static async global::System.Threading.Tasks.Task InstallUpdateAsync(string gameRoot, string dataDirectory, bool skipProcessCheck = false)
+    public static async Task InstallUpdateAsync(string gameRoot, string dataDirectory, bool skipProcessCheck = false)
     {
-        gameRoot = global::System.IO.Path.GetFullPath(gameRoot);
-        dataDirectory = global::System.IO.Path.GetFullPath(dataDirectory);
+        gameRoot = Path.GetFullPath(gameRoot);
+        dataDirectory = Path.GetFullPath(dataDirectory);
 
         if (!skipProcessCheck && LauncherFiles.IsGameRunning())
-            throw new global::System.IO.IOException(
+            throw new IOException(
                 StringTable.GameRunningMessage());
 
-        string verifyListPath = global::System.IO.Path.Combine(dataDirectory, StringTable.Text280());
-        string manifestPath = global::System.IO.Path.Combine(dataDirectory, StringTable.Text328());
-        string restorePath = global::System.IO.Path.Combine(dataDirectory, StringTable.Text329());
-        string mountStatePath = global::System.IO.Path.Combine(dataDirectory, StringTable.Text330());
-        ProtectedSession.RestoreSafely(global::System.IO.Path.Combine(dataDirectory, StringTable.Text331()), gameRoot);
+        string verifyListPath = Path.Combine(dataDirectory, StringTable.Text280());
+        string manifestPath = Path.Combine(dataDirectory, StringTable.Text328());
+        string restorePath = Path.Combine(dataDirectory, StringTable.Text329());
+        string mountStatePath = Path.Combine(dataDirectory, StringTable.Text330());
+        ProtectedSession.RestoreSafely(Path.Combine(dataDirectory, StringTable.Text331()), gameRoot);
         VfsMount.Recover(mountStatePath, gameRoot, dataDirectory);
         await ArchiveFiles.VerifyFilesAsync(gameRoot, verifyListPath).ConfigureAwait(false);
         StagedRestore.Apply(restorePath, gameRoot);
-        await ManifestStore.ReconcileAsync(global::System.IO.Path.Combine(gameRoot,
+        await ManifestStore.ReconcileAsync(Path.Combine(gameRoot,
                 StringTable.Text135(), StringTable.Text268(), StringTable.Text269(), StringTable.GetString615()), manifestPath)
             .ConfigureAwait(false);
         LauncherFiles.CleanupOldFiles(dataDirectory);
@@ -162,11 +157,11 @@ public static class DeferredInstaller
     }
 
     private static bool HasPendingWork(string dataDirectory)
-        => File.Exists(global::System.IO.Path.Combine(dataDirectory, StringTable.Text328()))
-           || File.Exists(global::System.IO.Path.Combine(dataDirectory, StringTable.Text280()))
-           || File.Exists(global::System.IO.Path.Combine(dataDirectory, StringTable.Text329()))
-           || File.Exists(global::System.IO.Path.Combine(dataDirectory, StringTable.Text330()))
-           || File.Exists(global::System.IO.Path.Combine(dataDirectory, StringTable.Text331()));
+        => File.Exists(Path.Combine(dataDirectory, StringTable.Text328()))
+           || File.Exists(Path.Combine(dataDirectory, StringTable.Text280()))
+           || File.Exists(Path.Combine(dataDirectory, StringTable.Text329()))
+           || File.Exists(Path.Combine(dataDirectory, StringTable.Text330()))
+           || File.Exists(Path.Combine(dataDirectory, StringTable.Text331()));
 
     private static bool IsProcessAlive(int processId, long startTicks)
     {
@@ -175,9 +170,9 @@ public static class DeferredInstaller
             using Process process = Process.GetProcessById(processId);
             return !process.HasExited && process.StartTime.ToUniversalTime().Ticks == startTicks;
         }
-        catch (global::System.Exception ex) when (ex is global::System.ArgumentException
-                                                  || ex is global::System.InvalidOperationException
-                                                  || ex is global::System.ComponentModel.Win32Exception)
+        catch (Exception ex) when (ex is ArgumentException
+                                   || ex is InvalidOperationException
+                                   || ex is Win32Exception)
         {
             return false;
         }
@@ -188,10 +183,10 @@ public static class DeferredInstaller
         try
         {
             Directory.CreateDirectory(directory);
-            string path = global::System.IO.Path.Combine(directory,
+            string path = Path.Combine(directory,
                 StringTable.Text254());
             File.AppendAllText(path,
-                $"{(global::System.DateTimeOffset.Now.ToString(StringTable.Text260()))}{StringTable.Text227()}{message}{(global::System.Environment.NewLine)}");
+                $"{DateTimeOffset.Now.ToString(StringTable.Text260())}{StringTable.Text227()}{message}{Environment.NewLine}");
         }
         catch
         {

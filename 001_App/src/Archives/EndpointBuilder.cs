@@ -12,7 +12,7 @@ internal static class EndpointBuilder
 {
     internal const string FunctionsEndpoint = "https://functions.yandexcloud.net/YOUR_FUNCTION_ID";
 
-    internal static System.Net.Http.HttpMessageHandler CreateHandler(int connectTimeoutSeconds) => new SizeLimitedHandler(GatewayUrlRouter.CreateGatewayHandler(new SocketsHttpHandler
+    internal static HttpMessageHandler CreateHandler(int connectTimeoutSeconds) => new SizeLimitedHandler(GatewayUrlRouter.CreateGatewayHandler(new SocketsHttpHandler
     {
         AllowAutoRedirect = false,
         AutomaticDecompression = DecompressionMethods.All,

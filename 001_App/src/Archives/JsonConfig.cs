@@ -7,7 +7,7 @@ namespace App.Archives;
 
 internal static class JsonConfig
 {
-    internal static T LoadOrCreate<T>(string path, global::System.Action<string> log) where T : new()
+    internal static T LoadOrCreate<T>(string path, Action<string> log) where T : new()
     {
         if (!File.Exists(path))
             return new T();
@@ -20,8 +20,8 @@ internal static class JsonConfig
         }
         catch (JsonException)
         {
-            string backupPath = path + StringTable.GetString773() + global::System.DateTime.UtcNow.ToString(StringTable.GetString774()) +
-                             StringTable.GetString775() + global::System.Guid.NewGuid().ToString(StringTable.Text094()) + StringTable.GetString776();
+            string backupPath = path + StringTable.GetString773() + DateTime.UtcNow.ToString(StringTable.GetString774()) +
+                             StringTable.GetString775() + Guid.NewGuid().ToString(StringTable.Text094()) + StringTable.GetString776();
             File.Copy(path, backupPath);
 
             var defaultInstance = new T();
@@ -42,7 +42,7 @@ internal static class JsonConfig
                 }
             }
 
-            string tempPath = path + StringTable.Text027() + global::System.Guid.NewGuid().ToString(StringTable.Text094()) + StringTable.Text132();
+            string tempPath = path + StringTable.Text027() + Guid.NewGuid().ToString(StringTable.Text094()) + StringTable.Text132();
             try
             {
                 File.WriteAllText(tempPath, JsonSerializer.Serialize(defaultInstance));

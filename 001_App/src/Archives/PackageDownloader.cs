@@ -23,7 +23,7 @@ namespace App.Archives
             Client = new HttpClient(GatewayUrlRouter.CreateGatewayHandler(new SocketsHttpHandler
             {
                 AllowAutoRedirect = false,
-                AutomaticDecompression = System.Net.DecompressionMethods.All,
+                AutomaticDecompression = DecompressionMethods.All,
                 ConnectTimeout = TimeSpan.FromSeconds(60),
                 MaxConnectionsPerServer = 8,
                 PooledConnectionLifetime = TimeSpan.FromMinutes(10)
@@ -140,7 +140,7 @@ namespace App.Archives
                                 progress?.Report(StringTable.UsingCachedFileMessage() + entry.FileName);
                                 if (cachedPath.EndsWith(StringTable.Text012(), StringComparison.OrdinalIgnoreCase))
                                 {
-                                    System.IO.File.Copy(cachedPath, destinationPath, overwrite: false);
+                                    File.Copy(cachedPath, destinationPath, overwrite: false);
                                 }
                                 else
                                 {

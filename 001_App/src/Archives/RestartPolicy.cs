@@ -12,7 +12,7 @@ public sealed class RestartPolicy
     {
         if (requiredStreak < 1)
         {
-            throw new global::System.ArgumentOutOfRangeException(StringTable.GetString770());
+            throw new ArgumentOutOfRangeException(StringTable.GetString770());
         }
 
         this.requiredStreak = requiredStreak;

@@ -196,7 +196,7 @@ internal static class Updater
                         {
                             try
                             {
-                                using RegistryKey? key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(StringTable.Text306(), true);
+                                using RegistryKey? key = Registry.CurrentUser.OpenSubKey(StringTable.Text306(), true);
                                 key?.SetValue(StringTable.Text307(), version, RegistryValueKind.String);
                             }
                             catch (Exception ex)
