@@ -21,12 +21,12 @@ public static class CatalogSigning {
 	public static byte[] CanonicalPayload(UpdateManifest manifest) {
 		StringBuilder builder = new StringBuilder();
 		AppendField(builder, StringTable.Text034(), StringTable.Text099());
-		AppendField(builder, StringTable.Text036(), manifest.SchemaVersion.ToString((IFormatProvider)CultureInfo.InvariantCulture));
+		AppendField(builder, StringTable.Text036(), manifest.SchemaVersion.ToString(CultureInfo.InvariantCulture));
 		AppendField(builder, StringTable.Text038(), manifest.Version);
-		AppendField(builder, StringTable.Text100(), manifest.Mods.Count.ToString((IFormatProvider)CultureInfo.InvariantCulture));
+		AppendField(builder, StringTable.Text100(), manifest.Mods.Count.ToString(CultureInfo.InvariantCulture));
 		foreach (ModFileEntry mod in manifest.Mods) {
 			AppendField(builder, StringTable.Text101(), mod.FileName);
-			AppendField(builder, StringTable.Text049(), mod.SizeBytes.ToString((IFormatProvider)CultureInfo.InvariantCulture));
+			AppendField(builder, StringTable.Text049(), mod.SizeBytes.ToString(CultureInfo.InvariantCulture));
 			AppendField(builder, StringTable.Text050(), mod.Sha256.ToLowerInvariant());
 			AppendField(builder, StringTable.Text102(), mod.DownloadUrl ?? StringTable.Text017());
 		}
@@ -34,7 +34,7 @@ public static class CatalogSigning {
 			RuntimeBundleInfo runtime = manifest.RuntimeBundle;
 			AppendField(builder, StringTable.Text103(), StringTable.Text104());
 			AppendField(builder, StringTable.Text105(), runtime.FileName);
-			AppendField(builder, StringTable.Text106(), runtime.SizeBytes.ToString((IFormatProvider)CultureInfo.InvariantCulture));
+			AppendField(builder, StringTable.Text106(), runtime.SizeBytes.ToString(CultureInfo.InvariantCulture));
 			AppendField(builder, StringTable.Text107(), runtime.Sha256.ToLowerInvariant());
 			AppendField(builder, StringTable.Text108(), runtime.DownloadUrl ?? StringTable.Text017());
 		}
@@ -45,7 +45,7 @@ public static class CatalogSigning {
 			AppendField(builder, StringTable.Text109(), StringTable.Text104());
 			AppendField(builder, StringTable.Text111(), update.Version);
 			AppendField(builder, StringTable.Text112(), update.FileName);
-			AppendField(builder, StringTable.Text113(), update.SizeBytes.ToString((IFormatProvider)CultureInfo.InvariantCulture));
+			AppendField(builder, StringTable.Text113(), update.SizeBytes.ToString(CultureInfo.InvariantCulture));
 			AppendField(builder, StringTable.Text114(), update.Sha256.ToLowerInvariant());
 			AppendField(builder, StringTable.Text115(), update.DownloadUrl ?? StringTable.Text017());
 		}
@@ -63,10 +63,10 @@ public static class CatalogSigning {
 		StringBuilder builder = new StringBuilder();
 		AppendLengthPrefixedField(builder, StringTable.Text034(), StringTable.Text117());
 		AppendLengthPrefixedField(builder, StringTable.Text038(), manifest.Version);
-		AppendLengthPrefixedField(builder, StringTable.Text100(), manifest.Mods.Count.ToString((IFormatProvider)CultureInfo.InvariantCulture));
+		AppendLengthPrefixedField(builder, StringTable.Text100(), manifest.Mods.Count.ToString(CultureInfo.InvariantCulture));
 		foreach (ModFileEntry mod in manifest.Mods) {
 			AppendLengthPrefixedField(builder, StringTable.Text101(), mod.FileName);
-			AppendLengthPrefixedField(builder, StringTable.Text049(), mod.SizeBytes.ToString((IFormatProvider)CultureInfo.InvariantCulture));
+			AppendLengthPrefixedField(builder, StringTable.Text049(), mod.SizeBytes.ToString(CultureInfo.InvariantCulture));
 			AppendLengthPrefixedField(builder, StringTable.Text050(), mod.Sha256.ToLowerInvariant());
 		}
 		return Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(builder.ToString()))).ToLowerInvariant();
@@ -86,7 +86,7 @@ public static class CatalogSigning {
 				throw new InvalidDataException(StringTable.Text120());
 			}
 			using ECDsa ecdsa = ECDsa.Create();
-			ecdsa.ImportSubjectPublicKeyInfo((ReadOnlySpan<byte>)Convert.FromBase64String(StringTable.Text121()), out var _);
+			ecdsa.ImportSubjectPublicKeyInfo(Convert.FromBase64String(StringTable.Text121()), out _);
 			if (!ecdsa.VerifyHash(hash, signature, DSASignatureFormat.IeeeP1363FixedFieldConcatenation)) {
 				throw new InvalidDataException(StringTable.Text122());
 			}
@@ -94,13 +94,13 @@ public static class CatalogSigning {
 	}
 
 	internal static void AppendField(StringBuilder builder, string key, string value) {
-		builder.Append(key).Append(':').Append(Encoding.UTF8.GetByteCount(value).ToString((IFormatProvider)CultureInfo.InvariantCulture)).Append(':')
+		builder.Append(key).Append(':').Append(Encoding.UTF8.GetByteCount(value).ToString(CultureInfo.InvariantCulture)).Append(':')
 			.Append(value)
 			.Append('\n');
 	}
 
 	internal static void AppendLengthPrefixedField(StringBuilder builder, string key, string value) {
-		builder.Append(key).Append(':').Append(Encoding.UTF8.GetByteCount(value).ToString((IFormatProvider)CultureInfo.InvariantCulture)).Append(':')
+		builder.Append(key).Append(':').Append(Encoding.UTF8.GetByteCount(value).ToString(CultureInfo.InvariantCulture)).Append(':')
 			.Append(value)
 			.Append('\n');
 	}
@@ -155,7 +155,7 @@ public static class CatalogClient {
 		using HttpResponseMessage response = await GetResponseAsync(BuildCatalogUrl(url), cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
 		response.EnsureSuccessStatusCode();
 		long contentLength = response.Content.Headers.ContentLength ?? 0;
-		if (contentLength > 1048576) {
+		if (contentLength > MaxCatalogBytes) {
 			throw new InvalidDataException(StringTable.GetString899());
 		}
 		await using Stream stream = await response.Content.ReadAsStreamAsync(cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
@@ -163,12 +163,12 @@ public static class CatalogClient {
 		byte[] buffer = new byte[16384];
 		int total = 0;
 		int read;
-		while ((read = await stream.ReadAsync((Memory<byte>)buffer, cancellationToken).ConfigureAwait(continueOnCapturedContext: false)) > 0) {
+		while ((read = await stream.ReadAsync(buffer, cancellationToken).ConfigureAwait(continueOnCapturedContext: false)) > 0) {
 			total += read;
-			if (total > 1048576) {
+			if (total > MaxCatalogBytes) {
 				throw new InvalidDataException(StringTable.GetString899());
 			}
-			await content.WriteAsync((ReadOnlyMemory<byte>)new ReadOnlyMemory<byte>(buffer, 0, read), cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
+			await content.WriteAsync(buffer.AsMemory(0, read), cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
 		}
 		UpdateManifest manifest = UpdateManifest.Parse(Encoding.UTF8.GetString(content.ToArray()));
 		manifest.Validate();
@@ -183,11 +183,11 @@ public static class CatalogClient {
 		}
 		response.EnsureSuccessStatusCode();
 		long contentLength = response.Content.Headers.ContentLength ?? 0;
-		if (contentLength > 1048576) {
+		if (contentLength > MaxCatalogBytes) {
 			throw new InvalidDataException(StringTable.GetString900());
 		}
 		string text = await response.Content.ReadAsStringAsync(cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
-		if (Encoding.UTF8.GetByteCount(text) > 1048576) {
+		if (Encoding.UTF8.GetByteCount(text) > MaxCatalogBytes) {
 			throw new InvalidDataException(StringTable.GetString900());
 		}
 		UpdateManifest manifest = UpdateManifest.Parse(text);
@@ -210,33 +210,33 @@ public static class CatalogClient {
 		catalog.Validate();
 		Directory.CreateDirectory(LauncherFiles.DataDirectory);
 		string path = Path.Combine(LauncherFiles.DataDirectory, StringTable.Text131());
-		string text = path + StringTable.Text132();
-		File.WriteAllText(text, JsonSerializer.Serialize(catalog, new JsonSerializerOptions {
+		string temporaryPath = path + StringTable.Text132();
+		File.WriteAllText(temporaryPath, JsonSerializer.Serialize(catalog, new JsonSerializerOptions {
 			WriteIndented = true
 		}));
-		File.Move(text, path, overwrite: true);
-		string path2 = Path.Combine(LauncherFiles.DataDirectory, StringTable.Text133());
+		File.Move(temporaryPath, path, overwrite: true);
+		string runtimePath = Path.Combine(LauncherFiles.DataDirectory, StringTable.Text133());
 		if (runtimeCatalog == null) {
-			if (File.Exists(path2)) {
-				File.Delete(path2);
+			if (File.Exists(runtimePath)) {
+				File.Delete(runtimePath);
 			}
 			return;
 		}
-		string text2 = path2 + StringTable.Text132();
-		File.WriteAllText(text2, JsonSerializer.Serialize(runtimeCatalog, new JsonSerializerOptions {
+		string runtimeTemporaryPath = runtimePath + StringTable.Text132();
+		File.WriteAllText(runtimeTemporaryPath, JsonSerializer.Serialize(runtimeCatalog, new JsonSerializerOptions {
 			WriteIndented = true
 		}));
-		File.Move(text2, path2, overwrite: true);
+		File.Move(runtimeTemporaryPath, runtimePath, overwrite: true);
 	}
 
 	static CatalogClient() {
-		HttpClient httpClient = new HttpClient((HttpMessageHandler)GatewayUrlRouter.CreateGatewayHandler(new SocketsHttpHandler {
+		Http = new HttpClient(GatewayUrlRouter.CreateGatewayHandler(new SocketsHttpHandler {
 			AllowAutoRedirect = false,
 			AutomaticDecompression = DecompressionMethods.All,
 			ConnectTimeout = TimeSpan.FromSeconds(60.0)
-		}));
-		httpClient.Timeout = TimeSpan.FromMinutes(3.0);
-		Http = httpClient;
+		})) {
+			Timeout = TimeSpan.FromMinutes(3.0)
+		};
 	}
 }
 
@@ -259,41 +259,40 @@ public static class LauncherConfig {
 	}
 
 	internal static IReadOnlyList<string> ApplyTimeoutOverrides(string configRoot) {
-		List<string> list = new List<string>();
-		string[] array = ConfigFolders;
-		foreach (string text in array) {
-			string text2 = Path.Combine(configRoot, text, StringTable.Text138());
-			if (!File.Exists(text2)) {
+		List<string> changedFiles = new List<string>();
+		foreach (string folder in ConfigFolders) {
+			string configPath = Path.Combine(configRoot, folder, StringTable.Text138());
+			if (!File.Exists(configPath)) {
 				continue;
 			}
-			string text3 = File.ReadAllText(text2);
-			string text4 = RemoveOverrideBlocks(text3).TrimEnd();
-			if (text4.Length > 0) {
-				text4 += Environment.NewLine;
+			string original = File.ReadAllText(configPath);
+			string cleaned = RemoveOverrideBlocks(original).TrimEnd();
+			if (cleaned.Length > 0) {
+				cleaned += Environment.NewLine;
 			}
-			if (!string.Equals(text3, text4, StringComparison.Ordinal)) {
-				string text5 = text2 + StringTable.Text139();
-				File.WriteAllText(text5, text4, new UTF8Encoding(encoderShouldEmitUTF8Identifier: false));
-				File.Move(text5, text2, overwrite: true);
-				list.Add(text2);
+			if (!string.Equals(original, cleaned, StringComparison.Ordinal)) {
+				string temporaryPath = configPath + StringTable.Text139();
+				File.WriteAllText(temporaryPath, cleaned, new UTF8Encoding(encoderShouldEmitUTF8Identifier: false));
+				File.Move(temporaryPath, configPath, overwrite: true);
+				changedFiles.Add(configPath);
 			}
 		}
-		return list;
+		return changedFiles;
 	}
 
 	private static string RemoveOverrideBlocks(string content) {
-		int num = content.IndexOf(StringTable.Text140(), StringComparison.Ordinal);
-		while (num >= 0) {
-			int num2 = content.IndexOf(StringTable.Text141(), num, StringComparison.Ordinal);
-			if (num2 < 0) {
-				return content.Substring(0, num);
+		int start = content.IndexOf(StringTable.Text140(), StringComparison.Ordinal);
+		while (start >= 0) {
+			int end = content.IndexOf(StringTable.Text141(), start, StringComparison.Ordinal);
+			if (end < 0) {
+				return content.Substring(0, start);
 			}
-			num2 += StringTable.Text141().Length;
-			while (num2 < content.Length && (content[num2] == '\r' || content[num2] == '\n')) {
-				num2++;
+			end += StringTable.Text141().Length;
+			while (end < content.Length && (content[end] == '\r' || content[end] == '\n')) {
+				end++;
 			}
-			content = content.Remove(num, num2 - num);
-			num = content.IndexOf(StringTable.Text140(), StringComparison.Ordinal);
+			content = content.Remove(start, end - start);
+			start = content.IndexOf(StringTable.Text140(), StringComparison.Ordinal);
 		}
 		return content;
 	}
