@@ -29,17 +29,16 @@ internal sealed class EncryptedFileSystem : IDokanOperations, IDisposable
     {
         _backingPath = Path.GetFullPath(backingPath);
         _monitor = monitor;
-        _entries = manifest.Mods.ToDictionary(entry => StringTable.GetString632() + entry.FileName, entry => (entry, contentKey == null ? EncryptedFile.ResolvePath(archiveRoot, entry.FileName) : EncryptedFile.ResolvePath(archiveRoot, entry.FileName)), StringComparer.OrdinalIgnoreCase);
+        _entries = manifest.Mods.ToDictionary(entry => StringTable.GetString632() + entry.FileName, entry => (entry, EncryptedFile.ResolvePath(archiveRoot, entry.FileName)), StringComparer.OrdinalIgnoreCase);
         _contentKey = contentKey?.Chain();
     }
-    private IStreamReader OpenReader(System.ValueTuple<ModFileEntry, string> item)
+    private IStreamReader OpenReader((ModFileEntry Entry, string TargetPath) item)
     {
         if (_contentKey != null)
         {
-            return ArchiveFile.OpenStreamReader(item.Item2, (ISession)_contentKey, item.Item1.SizeBytes);
+            return ArchiveFile.OpenStreamReader(item.TargetPath, _contentKey, item.Entry.SizeBytes);
         }
-        IStreamReader reader = EncryptedFile.OpenEntry(item.Item2, item.Item1);
-        return reader;
+        return EncryptedFile.OpenEntry(item.TargetPath, item.Entry);
     }
     public void Dispose()
     {
@@ -190,7 +189,7 @@ internal sealed class EncryptedFileSystem : IDokanOperations, IDisposable
                 return DokanResult.AccessDenied;
             }
             fileInfo.Attributes = FileAttributes.ReadOnly;
-            fileInfo.Length = entry.Item1.SizeBytes;
+            fileInfo.Length = entry.Entry.SizeBytes;
             return DokanResult.Success;
         }
         return fileName.IndexOf('\\', 1) >= 0 ? DokanResult.PathNotFound : DokanResult.FileNotFound;
@@ -209,7 +208,7 @@ internal sealed class EncryptedFileSystem : IDokanOperations, IDisposable
         }
         foreach (var entry in _entries.Values)
         {
-            files.Add(ToFileInformation(entry.Item1));
+            files.Add(ToFileInformation(entry.Entry));
         }
         return DokanResult.Success;
     }
@@ -237,9 +236,9 @@ internal sealed class EncryptedFileSystem : IDokanOperations, IDisposable
         }
         foreach (var entry in _entries.Values)
         {
-            if (FileSystemName.MatchesSimpleExpression(searchPattern, entry.Item1.FileName, ignoreCase: true))
+            if (FileSystemName.MatchesSimpleExpression(searchPattern, entry.Entry.FileName, ignoreCase: true))
             {
-                files.Add(ToFileInformation(entry.Item1));
+                files.Add(ToFileInformation(entry.Entry));
             }
         }
         return DokanResult.Success;

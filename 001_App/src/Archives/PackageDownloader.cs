@@ -198,7 +198,7 @@ namespace App.Archives
 
                                     if (!await ArchiveFile.VerifyStreamHashAsync(
                                             temporaryPath,
-                                            (ISession)download.ContentKey,
+                                            download.ContentKey,
                                             entry.SizeBytes,
                                             entry.Sha256,
                                             cancellation.Token).ConfigureAwait(false))
@@ -280,7 +280,7 @@ namespace App.Archives
                 {
                     var verified = contentKey != null
                         && ArchiveFile.TryVerifyHeader(cachedPath, entry.SizeBytes)
-                        && await ArchiveFile.VerifyStreamHashAsync(cachedPath, (ISession)contentKey, entry.SizeBytes, entry.Sha256, cancellationToken).ConfigureAwait(false);
+                        && await ArchiveFile.VerifyStreamHashAsync(cachedPath, contentKey, entry.SizeBytes, entry.Sha256, cancellationToken).ConfigureAwait(false);
                     if (verified)
                     {
                         return cachedPath;

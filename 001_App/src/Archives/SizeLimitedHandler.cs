@@ -32,14 +32,14 @@ internal sealed class SizeLimitedHandler(HttpMessageHandler innerHandler) : Dele
 
             while (true)
             {
-                var read = await body.ReadAsync(buffer.AsMemory(0, Math.Min(buffer.Length, 262145 - (int)buffered.Length)), timeoutSource.Token).ConfigureAwait(false);
+                var read = await body.ReadAsync(buffer.AsMemory(0, Math.Min(buffer.Length, MaxBodyBytes + 1 - (int)buffered.Length)), timeoutSource.Token).ConfigureAwait(false);
 
                 if (read == 0)
                 {
                     break;
                 }
 
-                if (buffered.Length + read > 262144)
+                if (buffered.Length + read > MaxBodyBytes)
                 {
                     throw new HttpRequestException(StringTable.CachedString1233());
                 }
