@@ -113,7 +113,7 @@ internal sealed class EncryptedFileSystem : IDokanOperations, IDisposable
         {
             return DokanResult.InvalidParameter;
         }
-        if (_monitor.IsAttached)
+        if (_monitor.IsRevoked)
         {
             LogDenied(StringTable.GetString635(), info);
             return DokanResult.AccessDenied;
@@ -134,7 +134,7 @@ internal sealed class EncryptedFileSystem : IDokanOperations, IDisposable
             reader ??= OpenReader(entry);
             try
             {
-                bytesRead = SecureRead.ReadGuarded(reader, offset, buffer, IsMonitorAttached);
+                bytesRead = SecureRead.ReadGuarded(reader, offset, buffer, IsAccessRevoked);
                 return DokanResult.Success;
             }
             finally
@@ -287,5 +287,5 @@ internal sealed class EncryptedFileSystem : IDokanOperations, IDisposable
         streams = [];
         return DokanResult.NotImplemented;
     }
-    private bool IsMonitorAttached() => _monitor.IsAttached;
+    private bool IsAccessRevoked() => _monitor.IsRevoked;
 }

@@ -188,9 +188,9 @@ internal sealed class MirrorFileSystem : IDokanOperations, IDisposable
         return info.Context == _directoryContext || IsTrustedProcess(info) || IsSystemProcess(info);
     }
 
-    private bool IsMonitorAttached()
+    private bool IsAccessRevoked()
     {
-        return _processMonitor?.IsAttached ?? false;
+        return _processMonitor?.IsRevoked ?? false;
     }
 
     private static string GetParent(string path)
@@ -322,7 +322,7 @@ internal sealed class MirrorFileSystem : IDokanOperations, IDisposable
         string scratchPath = ResolveScratchPath(fileName);
         if (scratchPath == null)
             return DokanResult.AccessDenied;
-        if (IsMonitorAttached())
+        if (IsAccessRevoked())
             return DokanResult.AccessDenied;
 
         try
@@ -370,7 +370,7 @@ internal sealed class MirrorFileSystem : IDokanOperations, IDisposable
         bytesRead = 0;
         if (offset < 0)
             return DokanResult.InvalidParameter;
-        if (IsMonitorAttached())
+        if (IsAccessRevoked())
             return DokanResult.AccessDenied;
 
         try
@@ -389,7 +389,7 @@ internal sealed class MirrorFileSystem : IDokanOperations, IDisposable
 
                 try
                 {
-                    bytesRead = SecureRead.ReadGuarded(reader, offset, buffer, IsMonitorAttached);
+                    bytesRead = SecureRead.ReadGuarded(reader, offset, buffer, IsAccessRevoked);
                     return DokanResult.Success;
                 }
                 finally

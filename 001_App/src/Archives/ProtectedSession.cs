@@ -170,7 +170,7 @@ internal sealed class ProtectedSession : IDisposable
 
     public void Suspend()
     {
-        _processMonitor.Refresh();
+        _processMonitor.Revoke();
         _fileSystem.FlushCache();
     }
 
@@ -179,7 +179,7 @@ internal sealed class ProtectedSession : IDisposable
         if (_disposed)
             return;
         _disposed = true;
-        _processMonitor.Refresh();
+        _processMonitor.Revoke();
 
         var pg = new List<Exception>();
         try

@@ -11,15 +11,15 @@ namespace App.Launcher
     }
 
     internal interface IProcessMonitor : IDisposable {
-        bool IsAttached { get; }
+        bool IsRevoked { get; }
         void Attach(Process process);
-        bool Contains(int exitCode);
-        void Refresh();
+        bool Contains(int processId);
+        void Revoke();
     }
 
     internal interface IStreamReader : IDisposable {
-        long Position { get; }
-        int Read(long p0, Span<byte> p1);
+        long Length { get; }
+        int Read(long offset, Span<byte> buffer);
     }
 
     internal interface IActivity : IDisposable {

@@ -400,7 +400,7 @@ public static class EncryptedFile
             }
         }
 
-        public long Position => plainLength;
+        public long Length => plainLength;
 
         public int Read(long offset, Span<byte> buffer)
         {

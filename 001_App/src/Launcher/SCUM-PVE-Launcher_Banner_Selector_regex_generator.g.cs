@@ -343,25 +343,25 @@ namespace App.Launcher
 
   internal sealed class SourceStream : global::System.IO.Stream
   {
-    private global::App.Launcher.IStreamReader qz;
-    private long ra;
-    private bool rb;
+    private global::App.Launcher.IStreamReader _source;
+    private long _position;
+    private bool _disposed;
 
     public SourceStream(global::App.Launcher.IStreamReader source)
     {
-      qz = source;
+      _source = source;
     }
 
     private void ThrowIfDisposed()
     {
-      global::System.ObjectDisposedException.ThrowIf(rb, this);
+      global::System.ObjectDisposedException.ThrowIf(_disposed, this);
     }
 
     /// <inheritdoc />
-    public override bool CanRead => !rb;
+    public override bool CanRead => !_disposed;
 
     /// <inheritdoc />
-    public override bool CanSeek => !rb;
+    public override bool CanSeek => !_disposed;
 
     /// <inheritdoc />
     public override bool CanWrite => false;
@@ -372,7 +372,7 @@ namespace App.Launcher
       get
       {
         ThrowIfDisposed();
-        return qz.Position;
+        return _source.Length;
       }
     }
 
@@ -382,7 +382,7 @@ namespace App.Launcher
       get
       {
         ThrowIfDisposed();
-        return ra;
+        return _position;
       }
       set
       {
@@ -391,7 +391,7 @@ namespace App.Launcher
         {
           throw new global::System.ArgumentOutOfRangeException(global::App.Strings.StringTable.Text007());
         }
-        ra = value;
+        _position = value;
       }
     }
 
@@ -405,7 +405,7 @@ namespace App.Launcher
     public override int Read(global::System.Span<byte> buffer)
     {
       ThrowIfDisposed();
-      var result = qz.Read(ra, buffer); ra += result; return result;
+      var result = _source.Read(_position, buffer); _position += result; return result;
     }
 
     /// <inheritdoc />
@@ -420,10 +420,10 @@ namespace App.Launcher
           origPos = 0;
           break;
         case global::System.IO.SeekOrigin.Current:
-          origPos = ra;
+          origPos = _position;
           break;
         case global::System.IO.SeekOrigin.End:
-          origPos = qz.Position;
+          origPos = _source.Length;
           break;
         default:
           throw new global::System.ArgumentOutOfRangeException(global::App.Strings.StringTable.Text008());
@@ -459,12 +459,12 @@ namespace App.Launcher
 
     protected override void Dispose(bool disposing)
     {
-      if (!rb)
+      if (!_disposed)
       {
-        rb = true;
+        _disposed = true;
         if (disposing)
         {
-          qz.Dispose();
+          _source.Dispose();
         }
       }
 

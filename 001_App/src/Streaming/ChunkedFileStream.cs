@@ -74,7 +74,7 @@ internal sealed class ChunkedFileStream : IStreamReader, IDisposable
             plainSize >= 0 && fileLength == ArchiveFile.GetEncryptedLength(plainSize);
     }
 
-    public long Position => _plainSize;
+    public long Length => _plainSize;
 
     public int Read(long plainOffset, Span<byte> destination)
     {

@@ -112,7 +112,7 @@ internal sealed class ExecutableGuard : IProcessMonitor, IDisposable
 
 	private bool checking;
 
-	public bool IsAttached
+	public bool IsRevoked
 	{
 		get
 		{
@@ -143,7 +143,7 @@ internal sealed class ExecutableGuard : IProcessMonitor, IDisposable
 		watcher.EnableRaisingEvents = true;
 	}
 
-	public void Refresh()
+	public void Revoke()
 	{
 		MarkTampered();
 	}
@@ -184,7 +184,7 @@ internal sealed class ExecutableGuard : IProcessMonitor, IDisposable
 	{
 		if (processId == Environment.ProcessId)
 		{
-			return !IsAttached;
+			return !IsRevoked;
 		}
 		int trackedId;
 		long trackedTicks;
@@ -216,7 +216,7 @@ internal sealed class ExecutableGuard : IProcessMonitor, IDisposable
 				MarkTampered();
 				return false;
 			}
-			return !IsAttached;
+			return !IsRevoked;
 		}
 		catch
 		{
