@@ -21,7 +21,7 @@ public sealed class LauncherJobsTests : TempFolder
     public void SettingsKeepAValidGameFolderAndTheGatewayChoice()
     {
         string gameRoot = Path.Combine(Root, "game");
-        Write(LauncherFiles.GetInstallFolder(gameRoot), "exe");
+        Write(LauncherFiles.GetGameExecutablePath(gameRoot), "exe");
         LauncherSettings settings = LoadSettings();
 
         settings.GameRoot = Path.Combine(Root, "elsewhere");

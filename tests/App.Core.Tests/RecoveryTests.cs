@@ -18,7 +18,7 @@ public sealed class RecoveryTests : TempFolder
 
     public RecoveryTests()
     {
-        Write(LauncherFiles.GetInstallFolder(GameRoot), "exe");
+        Write(LauncherFiles.GetGameExecutablePath(GameRoot), "exe");
         Directory.CreateDirectory(ModsFolder);
         Directory.CreateDirectory(DataDirectory);
     }

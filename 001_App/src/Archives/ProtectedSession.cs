@@ -22,7 +22,7 @@ internal sealed class ProtectedSession : IDisposable
 {
     internal const string SessionFileName = "runtime-v2-protected-session.json";
     private readonly string _journalPath;
-    private readonly string _localDataRoot;
+    private readonly string _gameRoot;
     private readonly string _mountPoint;
     private readonly IProcessMonitor _processMonitor;
     private readonly Dokan _dokan;
@@ -31,21 +31,21 @@ internal sealed class ProtectedSession : IDisposable
     private bool _disposed;
 
     private ProtectedSession(
-        string mountSession,
-        string localDataProductRoot,
+        string journalPath,
+        string gameRoot,
         string mountPoint,
-        IProcessMonitor session,
+        IProcessMonitor processMonitor,
         Dokan dokan,
         DokanInstance instance,
-        MirrorFileSystem operations)
+        MirrorFileSystem fileSystem)
     {
-        _journalPath = mountSession;
-        _localDataRoot = localDataProductRoot;
+        _journalPath = journalPath;
+        _gameRoot = gameRoot;
         _mountPoint = mountPoint;
-        _processMonitor = session;
+        _processMonitor = processMonitor;
         _dokan = dokan;
         _instance = instance;
-        _fileSystem = operations;
+        _fileSystem = fileSystem;
     }
 
     public static bool IsUnambiguous(PackageManifest manifest)
@@ -63,97 +63,97 @@ internal sealed class ProtectedSession : IDisposable
     public static ProtectedSession Open(
         PackageManifest manifest,
         string contentRoot,
-        string localDataRoot,
-        string mountSession,
-        string protectedRuntimeRoot,
-        IProcessMonitor session,
-        SecureBufferHandle firstOpenBudget)
+        string gameRoot,
+        string sessionRoot,
+        string journalPath,
+        IProcessMonitor processMonitor,
+        SecureBufferHandle keyHandle)
     {
         if (!DokanInstaller.IsInstalled())
             throw new InvalidOperationException(StringTable.GetString713());
 
         manifest.Validate();
-        var identities = GetMountPrefixes(manifest);
-        if (identities.Length != 1)
+        var mountPrefixes = GetMountPrefixes(manifest);
+        if (mountPrefixes.Length != 1)
             throw new InvalidDataException(StringTable.GetString714());
 
         contentRoot = Path.GetFullPath(contentRoot);
-        localDataRoot = Path.GetFullPath(localDataRoot);
-        mountSession = Path.GetFullPath(mountSession);
-        protectedRuntimeRoot = Path.GetFullPath(protectedRuntimeRoot);
-        if (File.Exists(protectedRuntimeRoot))
+        gameRoot = Path.GetFullPath(gameRoot);
+        sessionRoot = Path.GetFullPath(sessionRoot);
+        journalPath = Path.GetFullPath(journalPath);
+        if (File.Exists(journalPath))
             throw new IOException(StringTable.GetString715());
         EnsureDirectory(contentRoot);
-        EnsureDirectory(mountSession);
+        EnsureDirectory(sessionRoot);
 
-        var segments = identities[0].Split('/');
+        var segments = mountPrefixes[0].Split('/');
         var mountRoot = Path.GetFullPath(
-            Path.Combine(localDataRoot, StringTable.Text135(), StringTable.Text261(), StringTable.Text262(), StringTable.GetString656(), StringTable.GetString657()));
+            Path.Combine(gameRoot, StringTable.Text135(), StringTable.Text261(), StringTable.Text262(), StringTable.GetString656(), StringTable.GetString657()));
         Directory.CreateDirectory(mountRoot);
         EnsureDirectory(mountRoot);
 
-        var targetIdentity = Path.GetFullPath(Path.Combine(mountRoot, segments[0], segments[1]));
+        var targetPath = Path.GetFullPath(Path.Combine(mountRoot, segments[0], segments[1]));
         var runtimeId = Guid.NewGuid().ToString(StringTable.Text094());
-        var ownerRoot = Path.Combine(localDataRoot, StringTable.GetString716() + runtimeId);
+        var ownerRoot = Path.Combine(gameRoot, StringTable.GetString716() + runtimeId);
         var backupRoot = Path.Combine(ownerRoot, StringTable.GetString717());
         Directory.CreateDirectory(ownerRoot);
         var previous = new MountRecord
         {
-            Prefix = identities[0],
-            Target = targetIdentity,
+            Prefix = mountPrefixes[0],
+            Target = targetPath,
             Backup = backupRoot,
-            HadTarget = Directory.Exists(targetIdentity)
+            HadTarget = Directory.Exists(targetPath)
         };
         var journal = new OverlayConfig
         {
-            GameRoot = localDataRoot,
+            GameRoot = gameRoot,
             BackupRoot = ownerRoot,
-            VfsTarget = targetIdentity,
+            VfsTarget = targetPath,
             Mounts = new List<MountRecord> { previous }
         };
-        WriteJournal(protectedRuntimeRoot, journal);
+        WriteJournal(journalPath, journal);
 
         Dokan dokan = null;
         DokanInstance instance = null;
         MirrorFileSystem operations = null;
         try
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(targetIdentity));
+            Directory.CreateDirectory(Path.GetDirectoryName(targetPath));
             if (previous.HadTarget)
             {
-                Directory.Move(targetIdentity, backupRoot);
+                Directory.Move(targetPath, backupRoot);
             }
-            Directory.CreateDirectory(targetIdentity);
+            Directory.CreateDirectory(targetPath);
             previous.State = StringTable.GetString619();
-            WriteJournal(protectedRuntimeRoot, journal);
+            WriteJournal(journalPath, journal);
             operations = new MirrorFileSystem(
                 manifest.Files,
                 previous.Prefix,
                 contentRoot,
-                Path.Combine(mountSession, StringTable.GetString718(), manifest.RuntimeSetId),
-                localDataRoot,
-                Path.Combine(mountSession, StringTable.GetString719()),
-                session,
-                firstOpenBudget);
+                Path.Combine(sessionRoot, StringTable.GetString718(), manifest.RuntimeSetId),
+                gameRoot,
+                Path.Combine(sessionRoot, StringTable.GetString719()),
+                processMonitor,
+                keyHandle);
             dokan = new Dokan(new NullLogger());
             instance = DokanErrorGuard.Create(
-                targetIdentity,
+                targetPath,
                 () => new DokanInstanceBuilder(dokan)
                     .ConfigureOptions(x =>
                     {
-                        x.MountPoint = targetIdentity;
+                        x.MountPoint = targetPath;
                         x.Options = DokanOptions.CurrentSession;
                         x.TimeOut = TimeSpan.FromSeconds(30);
                     })
                     .Build(operations));
             previous.State = StringTable.GetString620();
             journal.State = StringTable.GetString720();
-            WriteJournal(protectedRuntimeRoot, journal);
+            WriteJournal(journalPath, journal);
             return new ProtectedSession(
-                protectedRuntimeRoot,
-                localDataRoot,
-                targetIdentity,
-                session,
+                journalPath,
+                gameRoot,
+                targetPath,
+                processMonitor,
                 dokan,
                 instance,
                 operations);
@@ -163,7 +163,7 @@ internal sealed class ProtectedSession : IDisposable
             try { instance?.Dispose(); } catch { }
             try { dokan?.Dispose(); } catch { }
             try { operations?.Dispose(); } catch { }
-            try { RestoreSafely(protectedRuntimeRoot, localDataRoot); } catch { }
+            try { RestoreSafely(journalPath, gameRoot); } catch { }
             throw;
         }
     }
@@ -181,7 +181,7 @@ internal sealed class ProtectedSession : IDisposable
         _disposed = true;
         _processMonitor.Revoke();
 
-        var pg = new List<Exception>();
+        var errors = new List<Exception>();
         try
         {
             _dokan.RemoveMountPoint(_mountPoint);
@@ -189,42 +189,42 @@ internal sealed class ProtectedSession : IDisposable
         }
         catch (Exception exception)
         {
-            pg.Add(exception);
+            errors.Add(exception);
         }
         finally
         {
-            try { _instance.Dispose(); } catch (Exception exception) { pg.Add(exception); }
-            try { _dokan.Dispose(); } catch (Exception exception) { pg.Add(exception); }
-            try { _fileSystem.Dispose(); } catch (Exception exception) { pg.Add(exception); }
+            try { _instance.Dispose(); } catch (Exception exception) { errors.Add(exception); }
+            try { _dokan.Dispose(); } catch (Exception exception) { errors.Add(exception); }
+            try { _fileSystem.Dispose(); } catch (Exception exception) { errors.Add(exception); }
         }
 
         try
         {
-            RestoreSafely(_journalPath, _localDataRoot);
+            RestoreSafely(_journalPath, _gameRoot);
         }
         catch (Exception exception)
         {
-            pg.Add(exception);
+            errors.Add(exception);
         }
 
-        if (pg.Count > 0)
-            throw new AggregateException(StringTable.GetString721(), pg);
+        if (errors.Count > 0)
+            throw new AggregateException(StringTable.GetString721(), errors);
     }
 
-    public static void RestoreSafely(string mountSession, string localDataRoot)
+    public static void RestoreSafely(string journalPath, string gameRoot)
     {
-        mountSession = Path.GetFullPath(mountSession);
-        if (!File.Exists(mountSession))
+        journalPath = Path.GetFullPath(journalPath);
+        if (!File.Exists(journalPath))
             return;
 
-        localDataRoot = Path.GetFullPath(localDataRoot);
-        var journal = ReadJournal(mountSession, localDataRoot);
+        gameRoot = Path.GetFullPath(gameRoot);
+        var journal = ReadJournal(journalPath, gameRoot);
         var previous = journal.Mounts.Single();
         if (previous.HadTarget && !Directory.Exists(previous.Backup) &&
             Directory.Exists(previous.Target) &&
             (previous.State == StringTable.GetString647() || previous.State == StringTable.GetString722() || previous.State == StringTable.GetString723()))
         {
-            RestoreSession(mountSession, localDataRoot);
+            RestoreSession(journalPath, gameRoot);
             return;
         }
 
@@ -241,15 +241,15 @@ internal sealed class ProtectedSession : IDisposable
         }
 
         WaitForMountRelease(previous.Target);
-        RestoreSession(mountSession, localDataRoot);
+        RestoreSession(journalPath, gameRoot);
     }
 
-    internal static void RestoreSession(string mountSession, string localDataRoot)
+    internal static void RestoreSession(string journalPath, string gameRoot)
     {
-        if (!File.Exists(mountSession))
+        if (!File.Exists(journalPath))
             return;
 
-        var journal = ReadJournal(mountSession, Path.GetFullPath(localDataRoot));
+        var journal = ReadJournal(journalPath, Path.GetFullPath(gameRoot));
         var previous = journal.Mounts.Single();
         EnsureNoReparsePoints(previous.Target);
         EnsureNoReparsePoints(previous.Backup);
@@ -274,7 +274,7 @@ internal sealed class ProtectedSession : IDisposable
             }
 
             previous.State = StringTable.GetString722();
-            WriteJournal(mountSession, journal);
+            WriteJournal(journalPath, journal);
 
             if (previous.HadTarget)
             {
@@ -283,7 +283,7 @@ internal sealed class ProtectedSession : IDisposable
         }
 
         previous.State = StringTable.GetString723();
-        WriteJournal(mountSession, journal);
+        WriteJournal(journalPath, journal);
 
         if (Directory.Exists(journal.BackupRoot))
         {
@@ -293,8 +293,8 @@ internal sealed class ProtectedSession : IDisposable
         }
 
         File.Move(
-            mountSession,
-            mountSession + StringTable.Text027() + Guid.NewGuid().ToString(StringTable.Text094()) + StringTable.GetString628(),
+            journalPath,
+            journalPath + StringTable.Text027() + Guid.NewGuid().ToString(StringTable.Text094()) + StringTable.GetString628(),
             false);
     }
 
@@ -323,18 +323,18 @@ internal sealed class ProtectedSession : IDisposable
             .ToArray();
     }
 
-    private static OverlayConfig ReadJournal(string mountSession, string localDataRoot)
+    private static OverlayConfig ReadJournal(string journalPath, string gameRoot)
     {
-        var journal = JsonSerializer.Deserialize<OverlayConfig>(File.ReadAllText(mountSession));
+        var journal = JsonSerializer.Deserialize<OverlayConfig>(File.ReadAllText(journalPath));
         if (journal == null)
             throw new InvalidDataException(StringTable.GetString728());
-        ValidateJournal(journal, localDataRoot);
+        ValidateJournal(journal, gameRoot);
         return journal;
     }
 
-    private static void ValidateJournal(OverlayConfig journal, string localDataRoot)
+    private static void ValidateJournal(OverlayConfig journal, string gameRoot)
     {
-        if (!Path.GetFullPath(journal.GameRoot).Equals(localDataRoot, StringComparison.OrdinalIgnoreCase) ||
+        if (!Path.GetFullPath(journal.GameRoot).Equals(gameRoot, StringComparison.OrdinalIgnoreCase) ||
             journal.Mounts.Count != 1)
         {
             throw new InvalidDataException(StringTable.GetString729());
@@ -345,14 +345,14 @@ internal sealed class ProtectedSession : IDisposable
         var previousRoot = Path.GetFullPath(previous.Target);
         var previousBackup = Path.GetFullPath(previous.Backup);
         var mountRoot = Path.GetFullPath(Path.Combine(
-            localDataRoot, StringTable.Text135(), StringTable.Text261(), StringTable.Text262(), StringTable.GetString656(), StringTable.GetString657())) +
+            gameRoot, StringTable.Text135(), StringTable.Text261(), StringTable.Text262(), StringTable.GetString656(), StringTable.GetString657())) +
                 Path.DirectorySeparatorChar;
         if (!ownerRoot.StartsWith(
-                localDataRoot + Path.DirectorySeparatorChar + StringTable.GetString716(),
+                gameRoot + Path.DirectorySeparatorChar + StringTable.GetString716(),
                 StringComparison.OrdinalIgnoreCase) ||
             !string.Equals(
                 Path.GetDirectoryName(ownerRoot),
-                localDataRoot,
+                gameRoot,
                 StringComparison.OrdinalIgnoreCase) ||
             !previousRoot.StartsWith(mountRoot, StringComparison.OrdinalIgnoreCase) ||
             !previousRoot.EndsWith(

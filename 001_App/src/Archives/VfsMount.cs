@@ -18,8 +18,8 @@ namespace App.Archives
         public const string ManifestFileName = "protected-runtime-mods-vfs.json";
 
         private readonly string _manifestPath;
-        private readonly string _launcherRoot;
-        private readonly string _protectedCachePath;
+        private readonly string _gameRoot;
+        private readonly string _dataDirectory;
         private readonly string _mountPoint;
         private readonly MountManifest _manifest;
         private Dokan? _dokan;
@@ -29,21 +29,21 @@ namespace App.Archives
 
         private VfsMount(
             string manifestPath,
-            string launcherRoot,
-            string protectedCachePath,
+            string gameRoot,
+            string dataDirectory,
             MountManifest manifest)
         {
             _manifestPath = manifestPath;
-            _launcherRoot = launcherRoot;
-            _protectedCachePath = protectedCachePath;
+            _gameRoot = gameRoot;
+            _dataDirectory = dataDirectory;
             _manifest = manifest;
             _mountPoint = manifest.Target;
         }
 
         public static VfsMount Create(
             MountManifest manifest,
-            string launcherRoot,
-            string protectedCachePath,
+            string gameRoot,
+            string dataDirectory,
             string manifestPath)
         {
             if (!IsSupported())
@@ -51,10 +51,10 @@ namespace App.Archives
                 throw new InvalidOperationException(StringTable.GetString643());
             }
 
-            launcherRoot = Path.GetFullPath(launcherRoot);
-            protectedCachePath = Path.GetFullPath(protectedCachePath);
+            gameRoot = Path.GetFullPath(gameRoot);
+            dataDirectory = Path.GetFullPath(dataDirectory);
             manifestPath = Path.GetFullPath(manifestPath);
-            ValidateManifest(manifest, launcherRoot, protectedCachePath);
+            ValidateManifest(manifest, gameRoot, dataDirectory);
 
             if (File.Exists(manifestPath))
             {
@@ -73,7 +73,7 @@ namespace App.Archives
 
             manifest.State = StringTable.GetString647();
             WriteManifest(manifestPath, manifest);
-            return new VfsMount(manifestPath, launcherRoot, protectedCachePath, manifest);
+            return new VfsMount(manifestPath, gameRoot, dataDirectory, manifest);
         }
 
         public void BindToProcess(Process process)
@@ -84,7 +84,7 @@ namespace App.Archives
         public async Task WaitForMountAsync(Process process, TimeSpan timeout)
         {
             string readinessPath = Path.Combine(
-                _launcherRoot,
+                _gameRoot,
                 StringTable.Text135(),
                 StringTable.Text261(),
                 StringTable.Text262(),
@@ -138,7 +138,7 @@ namespace App.Archives
 
             try
             {
-                string operationLogPath = Path.Combine(_protectedCachePath, StringTable.GetString650());
+                string operationLogPath = Path.Combine(_dataDirectory, StringTable.GetString650());
                 try
                 {
                     File.WriteAllText(
@@ -152,7 +152,7 @@ namespace App.Archives
                 var operations = new MirrorFileSystem(
                     _manifest.Files,
                     _manifest.CacheRoot,
-                    _launcherRoot,
+                    _gameRoot,
                     operationLogPath);
                 _dokan = new Dokan(new NullLogger());
                 _instance = DokanErrorGuard.Create<DokanInstance>(
@@ -267,10 +267,10 @@ namespace App.Archives
                 }
             }
 
-            Recover(_manifestPath, _launcherRoot, _protectedCachePath);
+            Recover(_manifestPath, _gameRoot, _dataDirectory);
         }
 
-        public static void Recover(string manifestPath, string launcherRoot, string protectedCachePath)
+        public static void Recover(string manifestPath, string gameRoot, string dataDirectory)
         {
             manifestPath = Path.GetFullPath(manifestPath);
             if (!File.Exists(manifestPath))
@@ -278,11 +278,11 @@ namespace App.Archives
                 return;
             }
 
-            launcherRoot = Path.GetFullPath(launcherRoot);
-            protectedCachePath = Path.GetFullPath(protectedCachePath);
+            gameRoot = Path.GetFullPath(gameRoot);
+            dataDirectory = Path.GetFullPath(dataDirectory);
             MountManifest manifest = JsonSerializer.Deserialize<MountManifest>(File.ReadAllText(manifestPath))
                 ?? throw new InvalidDataException(StringTable.GetString654());
-            ValidateManifest(manifest, launcherRoot, protectedCachePath);
+            ValidateManifest(manifest, gameRoot, dataDirectory);
 
             if (manifest.State == StringTable.GetString620() || manifest.State == StringTable.GetString619())
             {
@@ -323,11 +323,11 @@ namespace App.Archives
 
         private static void ValidateManifest(
             MountManifest manifest,
-            string launcherRoot,
-            string protectedCachePath)
+            string gameRoot,
+            string dataDirectory)
         {
             string expectedTarget = Path.GetFullPath(Path.Combine(
-                launcherRoot,
+                gameRoot,
                 StringTable.Text135(),
                 StringTable.Text261(),
                 StringTable.Text262(),
@@ -338,7 +338,7 @@ namespace App.Archives
                 throw new InvalidDataException(StringTable.GetString658());
             }
 
-            string cachePrefix = Path.GetFullPath(Path.Combine(protectedCachePath, StringTable.Text283())) + Path.DirectorySeparatorChar;
+            string cachePrefix = Path.GetFullPath(Path.Combine(dataDirectory, StringTable.Text283())) + Path.DirectorySeparatorChar;
             string fullBackingPath = Path.GetFullPath(manifest.CacheRoot);
             if (!fullBackingPath.StartsWith(cachePrefix, StringComparison.OrdinalIgnoreCase))
             {

@@ -21,7 +21,7 @@ public static class DokanInstaller
 
 	private const string MsiSha256 = "69FF8CB37BFEC3A75921C85FFD1C6370B50A9EC4ECEF2CF3A009D488DCBF5465";
 
-	public static string GetMsiPath => Path.Combine(LauncherFiles.DataDirectory, StringTable.Text190());
+	public static string LogPath => Path.Combine(LauncherFiles.DataDirectory, StringTable.Text190());
 
 	private static string UninstallMarkerPath => Path.Combine(LauncherFiles.DataDirectory, StringTable.Text191());
 
@@ -50,7 +50,7 @@ public static class DokanInstaller
 		}
 		if (AreDriverFilesPresent())
 		{
-			throw new IOException(StringTable.Text197() + GetMsiPath);
+			throw new IOException(StringTable.Text197() + LogPath);
 		}
 		if (HasUninstallEntry())
 		{
@@ -71,7 +71,7 @@ public static class DokanInstaller
 			processStartInfo.ArgumentList.Add(StringTable.Text203());
 			processStartInfo.ArgumentList.Add(StringTable.Text204());
 			processStartInfo.ArgumentList.Add(StringTable.Text205());
-			processStartInfo.ArgumentList.Add(GetMsiPath);
+			processStartInfo.ArgumentList.Add(LogPath);
 			Log(StringTable.Text206());
 			try
 			{
@@ -87,13 +87,13 @@ public static class DokanInstaller
 					}
 					if (AreDriverFilesPresent())
 					{
-						throw new IOException(StringTable.Text209() + process.ExitCode + StringTable.Text210() + GetMsiPath);
+						throw new IOException(StringTable.Text209() + process.ExitCode + StringTable.Text210() + LogPath);
 					}
 					if (HasUninstallEntry())
 					{
 						throw CreateInstallerException();
 					}
-					throw new IOException(StringTable.Text211() + process.ExitCode + StringTable.Text210() + GetMsiPath);
+					throw new IOException(StringTable.Text211() + process.ExitCode + StringTable.Text210() + LogPath);
 				}
 			}
 			catch (Win32Exception ex) when (ex.NativeErrorCode == 1223)
@@ -102,7 +102,7 @@ public static class DokanInstaller
 			}
 			if (!IsInstalled())
 			{
-				throw new IOException(StringTable.Text213() + GetMsiPath);
+				throw new IOException(StringTable.Text213() + LogPath);
 			}
 		}
 		try
@@ -239,8 +239,8 @@ public static class DokanInstaller
 	{
 		try
 		{
-			Directory.CreateDirectory(Path.GetDirectoryName(GetMsiPath));
-			File.AppendAllText(GetMsiPath, DateTimeOffset.Now.ToString(StringTable.Text226()) + StringTable.Text227() + message + Environment.NewLine);
+			Directory.CreateDirectory(Path.GetDirectoryName(LogPath));
+			File.AppendAllText(LogPath, DateTimeOffset.Now.ToString(StringTable.Text226()) + StringTable.Text227() + message + Environment.NewLine);
 		}
 		catch
 		{

@@ -88,7 +88,7 @@ public static class LauncherFiles
         }
     }
 
-    public static string GetInstallFolder(string gameRoot) => Path.Combine(new string[]
+    public static string GetGameExecutablePath(string gameRoot) => Path.Combine(new string[]
     {
         gameRoot,
         StringTable.Text135(),
@@ -99,7 +99,7 @@ public static class LauncherFiles
 
     public static ProcessStartInfo CreateStartInfo(string gameRoot)
     {
-        string fileName = GetInstallFolder(gameRoot);
+        string fileName = GetGameExecutablePath(gameRoot);
         return new ProcessStartInfo(fileName)
         {
             WorkingDirectory = Path.GetDirectoryName(fileName),
@@ -119,7 +119,7 @@ public static class LauncherFiles
         bool result;
         try
         {
-            result = (!string.IsNullOrWhiteSpace(gameRoot) && Path.IsPathFullyQualified(gameRoot) && File.Exists(GetInstallFolder(gameRoot)) && Directory.Exists(Path.Combine(gameRoot, StringTable.Text135(), StringTable.Text268(), StringTable.Text269())));
+            result = (!string.IsNullOrWhiteSpace(gameRoot) && Path.IsPathFullyQualified(gameRoot) && File.Exists(GetGameExecutablePath(gameRoot)) && Directory.Exists(Path.Combine(gameRoot, StringTable.Text135(), StringTable.Text268(), StringTable.Text269())));
         }
         catch (ArgumentException)
         {

@@ -151,7 +151,7 @@ internal sealed class ExecutableGuard : IProcessMonitor, IDisposable
 	public static ExecutableGuard Open(string gameRoot)
 	{
 		gameRoot = Path.GetFullPath(gameRoot);
-		string executable = Path.GetFullPath(LauncherFiles.GetInstallFolder(gameRoot));
+		string executable = Path.GetFullPath(LauncherFiles.GetGameExecutablePath(gameRoot));
 		string expectedPath = Path.GetFullPath(Path.Combine(gameRoot, StringTable.Text135(), StringTable.Text261(), StringTable.Text262(), StringTable.Text263()));
 		if (!executable.Equals(expectedPath, StringComparison.OrdinalIgnoreCase) || !File.Exists(executable))
 		{
