@@ -27,9 +27,7 @@ namespace App.Archives
 
         public static bool IsNewerThanCurrent(LauncherUpdateInfo update)
         {
-            Version remoteVersion;
-            Version currentVersion;
-            return update != null && Version.TryParse(update.Version, out remoteVersion) && Version.TryParse(LauncherFiles.AppVersion, out currentVersion) && Normalize(remoteVersion) > Normalize(currentVersion);
+            return update != null && Version.TryParse(update.Version, out Version remoteVersion) && Version.TryParse(LauncherFiles.AppVersion, out Version currentVersion) && Normalize(remoteVersion) > Normalize(currentVersion);
         }
 
         /// <summary>Downloads the update into a temporary file next to the cached package, verifies the
@@ -250,16 +248,16 @@ namespace App.Archives
         /// shuts the application down.</summary>
         public static void RunInstaller(string installerPath, UpdateManifest updateManifest)
         {
-            LauncherUpdateInfo manifest = UpdateSource.GetLauncherUpdate(updateManifest);
-            manifest.Validate();
-            if (!IsNewerThanCurrent(manifest))
+            LauncherUpdateInfo update = UpdateSource.GetLauncherUpdate(updateManifest);
+            update.Validate();
+            if (!IsNewerThanCurrent(update))
             {
                 throw new InvalidOperationException(StringTable.GetString733());
             }
 
             string currentProcessPath = Environment.ProcessPath
                 ?? throw new InvalidOperationException(StringTable.GetString734());
-            Updater.VerifyVersionPath(installerPath, manifest.Version);
+            Updater.VerifyVersionPath(installerPath, update.Version);
 
             string updateDirectory = Path.GetDirectoryName(currentProcessPath)
                 ?? throw new InvalidOperationException(StringTable.GetString735());
@@ -280,8 +278,8 @@ namespace App.Archives
 
             using Updater.LockedStream stagedExecutable = Updater.OpenVerifiedPackage(
                 installerPath,
-                manifest.Sha256,
-                manifest.SizeBytes);
+                update.Sha256,
+                update.SizeBytes);
 
             using Process currentProcess = Process.GetCurrentProcess();
             ProcessStartInfo processStartInfo = new ProcessStartInfo(installerPath)
@@ -295,9 +293,9 @@ namespace App.Archives
                     currentProcess.Id.ToString(),
                     currentProcess.StartTime.ToUniversalTime().Ticks.ToString(),
                     currentProcessPath,
-                    manifest.Sha256,
-                    manifest.SizeBytes.ToString(),
-                    manifest.Version
+                    update.Sha256,
+                    update.SizeBytes.ToString(),
+                    update.Version
                 }
             };
             if (Process.Start(processStartInfo) is null)
@@ -310,18 +308,19 @@ namespace App.Archives
 
         static UpdateManager()
         {
-            HttpClient httpClient = new HttpClient(GatewayUrlRouter.CreateGatewayHandler(new SocketsHttpHandler
+            Http = new HttpClient(GatewayUrlRouter.CreateGatewayHandler(new SocketsHttpHandler
             {
                 AllowAutoRedirect = false,
                 AutomaticDecompression = DecompressionMethods.All,
                 ConnectTimeout = TimeSpan.FromSeconds(60),
                 MaxConnectionsPerServer = 8,
                 PooledConnectionLifetime = TimeSpan.FromMinutes(10),
-            }));
-            httpClient.Timeout = TimeSpan.FromMinutes(10);
-            httpClient.DefaultRequestVersion = HttpVersion.Version20;
-            httpClient.DefaultVersionPolicy = HttpVersionPolicy.RequestVersionOrLower;
-            Http = httpClient;
+            }))
+            {
+                Timeout = TimeSpan.FromMinutes(10),
+                DefaultRequestVersion = HttpVersion.Version20,
+                DefaultVersionPolicy = HttpVersionPolicy.RequestVersionOrLower
+            };
         }
     }
 }

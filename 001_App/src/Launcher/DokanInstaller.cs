@@ -77,8 +77,7 @@ public static class DokanInstaller
 			{
 				using Process process = Process.Start(processStartInfo) ?? throw new IOException(StringTable.Text207());
 				process.WaitForExit();
-				string message = StringTable.Text208() + process.ExitCode + StringTable.Text027();
-				Log(message);
+				Log(StringTable.Text208() + process.ExitCode + StringTable.Text027());
 				if (process.ExitCode != 0 && process.ExitCode != 1641 && process.ExitCode != 3010)
 				{
 					if (IsInstalled())
@@ -155,9 +154,7 @@ public static class DokanInstaller
 				throw new IOException(StringTable.Text220() + process.ExitCode + StringTable.Text027());
 			}
 			Directory.CreateDirectory(LauncherFiles.DataDirectory);
-			string path = UninstallMarkerPath;
-			long value = GetBootTimeTicks();
-			File.WriteAllText(path, value.ToString(CultureInfo.InvariantCulture));
+			File.WriteAllText(UninstallMarkerPath, GetBootTimeTicks().ToString(CultureInfo.InvariantCulture));
 			Log(StringTable.Text221());
 		}
 		catch (Win32Exception ex) when (ex.NativeErrorCode == 1223)

@@ -50,11 +50,9 @@ public static class LauncherFiles
             settings.ServerStatusUrl = StringTable.Text249();
             AppendLog(StringTable.Text257());
         }
-        Guid guid;
-        if (!Guid.TryParse(settings.InstallationId, out guid))
+        if (!Guid.TryParse(settings.InstallationId, out _))
         {
-            guid = Guid.NewGuid();
-            settings.InstallationId = guid.ToString(StringTable.Text258());
+            settings.InstallationId = Guid.NewGuid().ToString(StringTable.Text258());
             SaveSettings(settings);
         }
         GatewayUrlRouter.SetEnabled(settings.UseGateway);
@@ -65,8 +63,7 @@ public static class LauncherFiles
     {
         Directory.CreateDirectory(DataDirectory);
         string path = SettingsFilePath() + StringTable.Text132();
-        string contents = JsonSerializer.Serialize(settings, (JsonSerializerOptions?)null);
-        File.WriteAllText(path, contents);
+        File.WriteAllText(path, JsonSerializer.Serialize(settings));
         File.Move(path, SettingsFilePath(), true);
     }
 
@@ -77,25 +74,21 @@ public static class LauncherFiles
             Directory.CreateDirectory(DataDirectory);
             if (File.Exists(LogFilePath()) && new FileInfo(LogFilePath()).Length > 2097152L)
             {
-                string text = LogFilePath() + StringTable.Text259();
-                File.Move(LogFilePath(), text, true);
+                File.Move(LogFilePath(), LogFilePath() + StringTable.Text259(), true);
             }
-            string file = LogFilePath();
-            File.AppendAllText(file, $"{DateTimeOffset.Now.ToString(StringTable.Text260())}{StringTable.Text227()}{message}{Environment.NewLine}");
+            File.AppendAllText(LogFilePath(), $"{DateTimeOffset.Now.ToString(StringTable.Text260())}{StringTable.Text227()}{message}{Environment.NewLine}");
         }
         catch
         {
         }
     }
 
-    public static string GetGameExecutablePath(string gameRoot) => Path.Combine(new string[]
-    {
+    public static string GetGameExecutablePath(string gameRoot) => Path.Combine(
         gameRoot,
         StringTable.Text135(),
         StringTable.Text261(),
         StringTable.Text262(),
-        StringTable.Text263()
-    });
+        StringTable.Text263());
 
     public static ProcessStartInfo CreateStartInfo(string gameRoot)
     {
@@ -116,20 +109,18 @@ public static class LauncherFiles
 
     public static bool IsValidGameRoot(string gameRoot)
     {
-        bool result;
         try
         {
-            result = (!string.IsNullOrWhiteSpace(gameRoot) && Path.IsPathFullyQualified(gameRoot) && File.Exists(GetGameExecutablePath(gameRoot)) && Directory.Exists(Path.Combine(gameRoot, StringTable.Text135(), StringTable.Text268(), StringTable.Text269())));
+            return !string.IsNullOrWhiteSpace(gameRoot) && Path.IsPathFullyQualified(gameRoot) && File.Exists(GetGameExecutablePath(gameRoot)) && Directory.Exists(Path.Combine(gameRoot, StringTable.Text135(), StringTable.Text268(), StringTable.Text269()));
         }
         catch (ArgumentException)
         {
-            result = false;
+            return false;
         }
         catch (NotSupportedException)
         {
-            result = false;
+            return false;
         }
-        return result;
     }
 
     public static IEnumerable<string> EnumerateGameRoots()
@@ -141,10 +132,10 @@ public static class LauncherFiles
         }
         HashSet<string> libraries = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         libraries.Add(steamRoot);
-        string text = Path.Combine(steamRoot, StringTable.GetString946(), StringTable.GetString948());
-        if (File.Exists(text))
+        string libraryFoldersPath = Path.Combine(steamRoot, StringTable.GetString946(), StringTable.GetString948());
+        if (File.Exists(libraryFoldersPath))
         {
-            foreach (Match match in Regex.Matches(File.ReadAllText(text), StringTable.GetString949()))
+            foreach (Match match in Regex.Matches(File.ReadAllText(libraryFoldersPath), StringTable.GetString949()))
             {
                 libraries.Add(match.Groups[1].Value.Replace(StringTable.GetString950(), StringTable.GetString632()));
             }

@@ -27,8 +27,6 @@ public sealed class LauncherUpdateInfo
 
     public void Validate()
     {
-        Uri parsedUrl;
-
         if (!System.Version.TryParse(Version, out _) ||
             FileName != StringTable.Text295() ||
             SizeBytes <= 0 ||
@@ -37,7 +35,7 @@ public sealed class LauncherUpdateInfo
             throw new InvalidDataException(StringTable.GetString542());
 
         if (
-            !Uri.TryCreate(DownloadUrl, UriKind.Absolute, out parsedUrl) ||
+            !Uri.TryCreate(DownloadUrl, UriKind.Absolute, out Uri parsedUrl) ||
             parsedUrl.Scheme != StringTable.Text123() ||
             !string.IsNullOrEmpty(parsedUrl.UserInfo) ||
             !IsAllowedHost(parsedUrl.Host)

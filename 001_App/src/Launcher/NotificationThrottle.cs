@@ -55,8 +55,7 @@ internal sealed class NotificationThrottle
 		{
 			if (state == true)
 			{
-				DateTimeOffset since = ActiveSince ?? now;
-				ActiveSince = since;
+				ActiveSince ??= now;
 				LastEventTime = now;
 				QuietSince = null;
 				IsSuppressed = false;
@@ -68,8 +67,7 @@ internal sealed class NotificationThrottle
 			}
 			else
 			{
-				DateTimeOffset since = QuietSince ?? now;
-				QuietSince = since;
+				QuietSince ??= now;
 			}
 		}
 	}
@@ -146,8 +144,7 @@ internal sealed class NotificationThrottle
 
 	private static bool IsAllowedUrl(string url)
 	{
-		Uri uri;
-		if (Uri.TryCreate(url, UriKind.Absolute, out uri) && uri.Scheme == StringTable.Text123())
+		if (Uri.TryCreate(url, UriKind.Absolute, out Uri uri) && uri.Scheme == StringTable.Text123())
 		{
 			return string.IsNullOrEmpty(uri.UserInfo);
 		}

@@ -8,8 +8,6 @@ using App.Strings;
 
 internal sealed class RelayHandler(HttpMessageHandler innerHandler, GatewayProbe probe) : DelegatingHandler(innerHandler)
 {
-    private GatewayProbe probe = probe;
-
     protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
         => probe.GetRelayUri(request.RequestUri!) is { } targetUri ? RelayAsync(request, targetUri, cancellationToken) : base.SendAsync(request, cancellationToken);
 

@@ -27,9 +27,8 @@ public sealed class RuntimeBundleInfo
 
         if (!string.IsNullOrWhiteSpace(DownloadUrl))
         {
-            Uri parsedUrl;
             if (
-                !Uri.TryCreate(DownloadUrl, UriKind.Absolute, out parsedUrl) ||
+                !Uri.TryCreate(DownloadUrl, UriKind.Absolute, out Uri parsedUrl) ||
                 parsedUrl.Scheme != StringTable.Text123() ||
                 !string.IsNullOrEmpty(parsedUrl.UserInfo) ||
                 !LauncherUpdateInfo.IsAllowedHost(parsedUrl.Host)

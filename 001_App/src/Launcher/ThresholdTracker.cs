@@ -14,8 +14,7 @@ public sealed class ThresholdTracker
 			baseline = null;
 			return false;
 		}
-		double start = baseline ?? value;
-		baseline = start;
+		baseline ??= value;
 		if (resetCount >= 3 && value >= 10.0)
 		{
 			return value - baseline.Value >= 5.0;

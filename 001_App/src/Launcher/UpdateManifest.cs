@@ -110,9 +110,8 @@ public sealed class UpdateManifest
                 throw new InvalidDataException(StringTable.GetString541());
             if (item.DownloadUrl != null)
             {
-                Uri parsedModUrl;
                 if (
-                    !Uri.TryCreate(item.DownloadUrl, UriKind.Absolute, out parsedModUrl) ||
+                    !Uri.TryCreate(item.DownloadUrl, UriKind.Absolute, out Uri parsedModUrl) ||
                     parsedModUrl.Scheme != StringTable.Text123() ||
                     !string.IsNullOrEmpty(parsedModUrl.UserInfo) ||
                     !LauncherUpdateInfo.IsAllowedHost(parsedModUrl.Host)
@@ -125,9 +124,8 @@ public sealed class UpdateManifest
         LauncherUpdate?.Validate();
         if (!string.IsNullOrWhiteSpace(NewsFeedUrl))
         {
-            Uri parsedNewsUrl;
             if (
-                !Uri.TryCreate(NewsFeedUrl, UriKind.Absolute, out parsedNewsUrl) ||
+                !Uri.TryCreate(NewsFeedUrl, UriKind.Absolute, out Uri parsedNewsUrl) ||
                 parsedNewsUrl.Scheme != StringTable.Text123() ||
                 !string.IsNullOrEmpty(parsedNewsUrl.UserInfo) ||
                 !LauncherUpdateInfo.IsAllowedHost(parsedNewsUrl.Host)
@@ -143,20 +141,20 @@ public sealed class UpdateManifest
     public async Task<List<string>> VerifyFilesAsync(string installDir)
     {
         Validate();
-        var missing = new List<string>();
+        var results = new List<string>();
 
         foreach (var item in Mods)
         {
             var local = LauncherFiles.GetSafeFilePath(installDir, item.FileName);
             if (!File.Exists(local))
             {
-                missing.Add(string.Concat(StringTable.CachedString1134(), item.FileName));
+                results.Add(string.Concat(StringTable.CachedString1134(), item.FileName));
                 continue;
             }
 
             if ((File.GetAttributes(local) & FileAttributes.ReparsePoint) != 0)
             {
-                missing.Add(string.Concat(StringTable.CachedString1135(), item.FileName));
+                results.Add(string.Concat(StringTable.CachedString1135(), item.FileName));
                 continue;
             }
 
@@ -164,10 +162,10 @@ public sealed class UpdateManifest
                      string.Equals(await LauncherFiles.ComputeFileHashAsync(local).ConfigureAwait(false), item.Sha256,
                          StringComparison.OrdinalIgnoreCase);
 
-            missing.Add(string.Concat(ok ? StringTable.CachedString1137() : StringTable.CachedString1136(), StringTable.Text332(),
+            results.Add(string.Concat(ok ? StringTable.CachedString1137() : StringTable.CachedString1136(), StringTable.Text332(),
                 item.FileName));
         }
 
-        return missing;
+        return results;
     }
 }
