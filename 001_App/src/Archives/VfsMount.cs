@@ -101,7 +101,7 @@ namespace App.Archives
 
                 if (File.Exists(readinessPath) &&
                     File.GetLastWriteTimeUtc(readinessPath) >= notBefore.AddSeconds(-2) &&
-                    ReadManifestContains(readinessPath, StringTable.CachedString1162()))
+                    FileTailContains(readinessPath, StringTable.CachedString1162()))
                 {
                     Mount();
                     return;
@@ -206,7 +206,7 @@ namespace App.Archives
             }
         }
 
-        private static bool ReadManifestContains(string path, string value)
+        private static bool FileTailContains(string path, string value)
         {
             try
             {

@@ -90,20 +90,17 @@ internal sealed class NotificationThrottle
 		{
 			return null;
 		}
-		DateTimeOffset? quietSince = QuietSince;
-		TimeSpan? elapsed = ((!quietSince.HasValue) ? (now - LastEventTime) : (now - quietSince));
-		TimeSpan? limit = ((!quietSince.HasValue) ? LongWindow : ShortWindow);
+		TimeSpan? elapsed = !QuietSince.HasValue ? now - LastEventTime : now - QuietSince;
+		TimeSpan limit = !QuietSince.HasValue ? LongWindow : ShortWindow;
 		if (elapsed >= limit)
 		{
 			return null;
 		}
 		int minutes = Math.Max(0, (int)(now - ActiveSince).Value.TotalMinutes);
 		string message = $"{minutes}{StringTable.Text172()}";
-		int? failures = FailureCount;
-		if (failures.HasValue && failures >= 0 && LastSentAt <= now.AddSeconds(5.0) && now - LastSentAt < ResendWindow)
+		if (FailureCount.HasValue && FailureCount >= 0 && LastSentAt <= now.AddSeconds(5.0) && now - LastSentAt < ResendWindow)
 		{
-			int? maxFailures = MaxFailures;
-			string prefix = ((!maxFailures.HasValue || !(maxFailures > 0) || !(failures <= maxFailures)) ? $"{failures}{StringTable.Text173()}" : $"{failures}{StringTable.Text126()}{maxFailures}{StringTable.Text173()}");
+			string prefix = !MaxFailures.HasValue || !(MaxFailures > 0) || !(FailureCount <= MaxFailures) ? $"{FailureCount}{StringTable.Text173()}" : $"{FailureCount}{StringTable.Text126()}{MaxFailures}{StringTable.Text173()}";
 			message = $"{prefix}{StringTable.Text174()}{message}";
 		}
 		List<Dictionary<string, string>> links = new List<Dictionary<string, string>>();
