@@ -76,8 +76,8 @@ internal static class NativeLoader
             resource.CopyTo(stream);
             byte[] bytes = stream.ToArray();
             byte[] hash = System.Security.Cryptography.SHA256.HashData(bytes);
-            string rid = Convert.ToHexString(hash).ToLowerInvariant();
-            string full = Path.Combine(Path.GetFullPath(cacheRoot), rid);
+            string hashName = Convert.ToHexString(hash).ToLowerInvariant();
+            string full = Path.Combine(Path.GetFullPath(cacheRoot), hashName);
             Stack<string> stack = new();
             for (DirectoryInfo? directory = new(full); directory != null; directory = directory.Parent) { stack.Push(directory.FullName); }
             while (stack.Count != 0)

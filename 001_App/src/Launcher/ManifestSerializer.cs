@@ -45,14 +45,14 @@ public static partial class ManifestSerializer
         return string.Join('/', segments);
     }
 
-    public static void ValidateBootstrap(BootstrapEntry? manifest)
+    public static void ValidateBootstrap(BootstrapEntry? bootstrap)
     {
-        if (manifest is null ||
-            manifest.FileName != Path.GetFileName(manifest.FileName) ||
-            !manifest.FileName.EndsWith(".exe", StringComparison.OrdinalIgnoreCase) ||
-            !SpvePattern().IsMatch(manifest.ContainerId ?? string.Empty) ||
-            manifest.SizeBytes <= 0 ||
-            !Sha256Regex().IsMatch(manifest.Sha256 ?? string.Empty))
+        if (bootstrap is null ||
+            bootstrap.FileName != Path.GetFileName(bootstrap.FileName) ||
+            !bootstrap.FileName.EndsWith(".exe", StringComparison.OrdinalIgnoreCase) ||
+            !SpvePattern().IsMatch(bootstrap.ContainerId ?? string.Empty) ||
+            bootstrap.SizeBytes <= 0 ||
+            !Sha256Regex().IsMatch(bootstrap.Sha256 ?? string.Empty))
             throw new InvalidDataException(StringTable.Text030());
     }
 
